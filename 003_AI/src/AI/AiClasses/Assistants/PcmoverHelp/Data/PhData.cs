@@ -1,0 +1,6 @@
+namespace AiModule.AiClasses.Assistants.PcmoverHelp.Data
+{
+    internal class PhData : AiData<AiPcmoverHelpData>
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace AiModule.AiClasses.Libraries.OpenAi.Wrap;
+
+/// <summary>Interface wrapping <c>OpenAI.Assistants.TokenUsage</c>; allows one to mock it out when testing.</summary>
+internal interface ITokenUsage
+{
+    int InputTokenCount { get; }
+    int OutputTokenCount { get; }
+}

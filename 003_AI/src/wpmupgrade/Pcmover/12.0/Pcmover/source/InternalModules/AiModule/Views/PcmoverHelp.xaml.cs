@@ -1,0 +1,40 @@
+using PCmover.Infrastructure;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+
+namespace AiModule.Views
+{
+    /// <summary>
+    /// Interaction logic for PcmoverHelp.xaml
+    /// </summary>
+    public partial class PcmoverHelp : UserControl
+    {
+        private ViewModels.PcmoverHelpViewModel _vm => DataContext as ViewModels.PcmoverHelpViewModel;
+
+        public PcmoverHelp()
+        {
+            this.InitializeComponent();
+            KeyDown += PcmoverHelp_KeyDown;
+        }
+
+        private void PcmoverHelp_KeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.Key == Key.Return && tbQuestion.IsFocused && _vm.Ask.CanExecute())
+            {
+                _vm.Ask.Execute();
+            }
+        }
+
+        private async void ListView_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        {
+            if (TheList.SelectedIndex == TheList.Items.Count - 1)
+            {
+                await Task.Delay(100);
+                object item = TheList.Items[TheList.Items.Count - 1];
+                TheList.ScrollIntoView(item);
+            }
+        }
+    }
+}

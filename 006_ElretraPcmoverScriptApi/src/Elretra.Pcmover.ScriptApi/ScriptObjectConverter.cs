@@ -1,0 +1,54 @@
+using Newtonsoft.Json;
+using System;
+
+namespace Elretra.Pcmover.ScriptApi
+{
+    public class ScriptObjectConverter
+    {
+        private JsonConverter[] _converterArray = new JsonConverter[0];
+
+        public void AddConverter(JsonConverter converter)
+        {
+            var size = _converterArray.Length;
+            Array.Resize<JsonConverter>(ref _converterArray, size + 1);
+            _converterArray[size] = converter;
+        }
+
+        public virtual T ScriptToObject<T>(string scriptResult) where T : class
+        {
+            var result = JsonConvert.DeserializeObject<T>(scriptResult, _converterArray);
+            return result;
+        }
+
+        public virtual object ScriptToObject(string scriptResult)
+        {
+            var settings = new JsonSerializerSettings
+            {
+                Converters = _converterArray
+            };
+            var result = JsonConvert.DeserializeObject(scriptResult, settings);
+            return result;
+        }
+
+        public virtual object ScriptToObject(string scriptResult, Type type)
+        {
+            var result = JsonConvert.DeserializeObject(scriptResult, type, _converterArray);
+            return result;
+        }
+
+        public virtual void ScriptPopulateObject(string json, object o)
+        {
+            var settings = new JsonSerializerSettings
+            {
+                Converters = _converterArray
+            };
+            JsonConvert.PopulateObject(json, o, settings);
+        }
+
+        public virtual string SerializeObject(object obj)
+        {
+            var result = JsonConvert.SerializeObject(obj, _converterArray);
+            return result;
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Elretra.Pcmover.ScriptApi
+{
+    public enum ScriptResult
+    {
+        Success,
+        InvalidInterpreter,
+        UnexpectedException
+    }
+}

@@ -1,0 +1,9 @@
+using Prism.Events;
+
+namespace WinGetInstall
+{
+    public class PrismEvents
+    {
+        public class AppendOutput : PubSubEvent<string> { }
+    }
+}

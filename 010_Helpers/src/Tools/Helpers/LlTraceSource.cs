@@ -1,0 +1,7 @@
+namespace Elretra.Tools.Helpers
+{
+    public interface ILlTraceSource
+    {
+        LlTraceSource Ts { get; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace Elretra.CloudServices.Interfaces
+{
+	public enum AIState
+	{
+		Enabled,
+		NotAuthorized,
+		UpdateRequired,
+		Other,
+		Unknown
+	}
+}
