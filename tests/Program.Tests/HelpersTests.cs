@@ -9,6 +9,7 @@ using Xunit;
 
 namespace Program.Tests
 {
+    [Collection("Registry")]
     public class HelpersTests
     {
         private static string NewFolder()
