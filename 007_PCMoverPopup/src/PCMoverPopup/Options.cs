@@ -1,3 +1,4 @@
+using System.IO;
 using System.Text;
 using CommandLine;
 using CommandLine.Text;
@@ -6,25 +7,33 @@ namespace PCmoverPopup
 {
     class Options
     {
-        [Option("lang", DefaultValue = "", HelpText = "Forced Language.")]
+        [Option("lang", Default = "", HelpText = "Forced Language.")]
         public string language { get; set; }
 
-        [Option("quick", DefaultValue = false, HelpText = "quick timeout.")]
+        [Option("quick", Default = false, HelpText = "quick timeout.")]
         public bool quick { get; set; }
 
-        [Option("hours", DefaultValue = 1, HelpText = "Hours to wait")]
+        [Option("hours", Default = 1, HelpText = "Hours to wait")]
         public int hours { get; set; }
 
-        [Option("minutes", DefaultValue = 0, HelpText = "minutes to wait")]
+        [Option("minutes", Default = 0, HelpText = "minutes to wait")]
         public int minutes { get; set; }
 
-        [Option("add", DefaultValue = false, HelpText = "run elevated and install reg key")]
+        [Option("add", Default = false, HelpText = "run elevated and install reg key")]
         public bool add { get; set; }
 
-        [Option("remove", DefaultValue = false, HelpText = "run elevated aand remove reg key")]
+        [Option("remove", Default = false, HelpText = "run elevated aand remove reg key")]
         public bool remove { get; set; }
 
-        [HelpOption]
+        // The options of the command line, or null (after GetUsage is written to error) for a bad one.
+        public static Options Parse(string[] args, TextWriter error)
+        {
+            Options options = null;
+            using (var parser = new Parser())
+                parser.ParseArguments<Options>(args).WithParsed(o => options = o).WithNotParsed(e => error.Write(new Options().GetUsage()));
+            return options;
+        }
+
         public string GetUsage()
         {
             var usage = new StringBuilder();
