@@ -1,8 +1,11 @@
 // Short examples of the libraries: `Examples VERB ARGS...`.
 using System;
+using System.Globalization;
 using System.Linq;
 using Elretra.Pcmover.ScriptApi;
 using Elretra.Tools.Helpers;
+using PCmoverPopup;
+using PCmoverPopUp.Localization;
 
 namespace Examples
 {
@@ -29,8 +32,23 @@ namespace Examples
                     var values = args.Skip(2).Select(a => a == "null" ? null : bool.TryParse(a, out bool b) ? b : (object)a).ToArray();
                     Console.WriteLine(string.Join(", ", converter.ArrayToScript(values)));
                     return 0;
+                case "popup":
+                    // popup ARGS...: the popup's command line, when its toast comes, its strings, and what its first link runs
+                    var popupOptions = Options.Parse(args.Skip(1).ToArray(), Console.Out);
+                    if (popupOptions == null)
+                        return 1;
+                    if (popupOptions.language != "")
+                        LanguageContext.Instance.Culture = CultureInfo.GetCultureInfo(popupOptions.language);
+                    Console.WriteLine(popupOptions.quick ? "Toast after 0 h 1 min" : $"Toast after {popupOptions.hours} h {popupOptions.minutes} min");
+                    foreach (var uid in new[] { "1", "2", "3", "4", "5", "6" })
+                        Console.WriteLine(LanguageDictionary.Current.Translate<string>(uid, "Text"));
+                    string product = "", unlockKey = "";
+                    var productType = ProductTypes.ePro;
+                    var program = Utilities.GetInstallLocation(ref product, ref productType, ref unlockKey);
+                    Console.WriteLine(program != "" ? $"First link runs {program} ({product}, {productType})" : "First link downloads the installer");
+                    return 0;
                 default:
-                    Console.WriteLine("Examples helpers LOGFILE LINE | script cscs|python VALUES...");
+                    Console.WriteLine("Examples helpers LOGFILE LINE | script cscs|python VALUES... | popup [--lang XX] [--quick] [--hours N] [--minutes N]");
                     return 1;
             }
         }

@@ -26,7 +26,9 @@ namespace Mantin.Controls.Wpf.Notification
         public ToastPopUp(string title, string text, string hyperlinkText, string hyperlinkText2, string hyperlinkText3, NotificationType type)
         {
             Title = title;
-            WindowStyle = WindowStyle.ToolWindow;
+            WindowStyle = WindowStyle.None;
+            BorderBrush = SystemColors.ActiveBorderBrush;
+            BorderThickness = new Thickness(1);
             ResizeMode = ResizeMode.NoResize;
             ShowInTaskbar = false;
             Topmost = true;
