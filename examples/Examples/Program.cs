@@ -1,6 +1,8 @@
 // Short examples of the libraries: `Examples VERB ARGS...`.
 using System;
 using System.Linq;
+using Elretra.Pcmover.Contracts;
+using Elretra.Pcmover.Edition;
 using Elretra.Pcmover.ScriptApi;
 using Elretra.Tools.Helpers;
 
@@ -29,8 +31,26 @@ namespace Examples
                     var values = args.Skip(2).Select(a => a == "null" ? null : bool.TryParse(a, out bool b) ? b : (object)a).ToArray();
                     Console.WriteLine(string.Join(", ", converter.ArrayToScript(values)));
                     return 0;
+                case "edition":
+                    // edition: the current edition's properties, then an X2P edition before and after Upgrade("Pro")
+                    var x2p = new PcmEditionInfo(UpgradeableEdition.X2P, PcmoverEdition.ASVP);
+                    Action<string, PcmEditionInfo> print = (label, info) =>
+                        Console.WriteLine($"{label}: {info.Edition} ValidateType={info.ValidateType} ValidationPrefix={info.ValidationPrefix} UseFips={info.UseFips}");
+                    print("current", PcmEditionInfo.CurrentInfo);
+                    print("x2p", x2p);
+                    print("x2p after Upgrade(\"Pro\") = " + x2p.Upgrade("Pro"), x2p);
+                    return 0;
+                case "brand":
+                    // brand: a few strings under Professional, Express, and Express with OEM Intel; then an image path
+                    foreach (var (edition, oem) in new[] { (PcmoverEdition.Professional, ""), (PcmoverEdition.Express, ""), (PcmoverEdition.Express, "Intel") })
+                    {
+                        PcmBrandUI.Resources.Init(edition, oem, "");
+                        Console.WriteLine($"{edition} oem={oem}: " + string.Join(" | ", new[] { "ProgramName", "Edition", "About", "UpgradeName" }.Select(n => $"{n}={PcmBrandUI.Resources.GetString(n)}")));
+                    }
+                    Console.WriteLine("splash.png: " + PcmBrandUI.Resources.BuildImageResourceString("splash.png"));
+                    return 0;
                 default:
-                    Console.WriteLine("Examples helpers LOGFILE LINE | script cscs|python VALUES...");
+                    Console.WriteLine("Examples helpers LOGFILE LINE | script cscs|python VALUES... | edition | brand");
                     return 1;
             }
         }
