@@ -2,6 +2,8 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using Elretra.Pcmover.Contracts;
+using Elretra.Pcmover.Edition;
 using Elretra.Pcmover.ScriptApi;
 using Elretra.Tools.Helpers;
 using PCmoverPopup;
@@ -47,8 +49,26 @@ namespace Examples
                     var program = Utilities.GetInstallLocation(ref product, ref productType, ref unlockKey);
                     Console.WriteLine(program != "" ? $"First link runs {program} ({product}, {productType})" : "First link downloads the installer");
                     return 0;
+                case "edition":
+                    // edition: the current edition's properties, then an X2P edition before and after Upgrade("Pro")
+                    var x2p = new PcmEditionInfo(UpgradeableEdition.X2P, PcmoverEdition.ASVP);
+                    Action<string, PcmEditionInfo> print = (label, info) =>
+                        Console.WriteLine($"{label}: {info.Edition} ValidateType={info.ValidateType} ValidationPrefix={info.ValidationPrefix} UseFips={info.UseFips}");
+                    print("current", PcmEditionInfo.CurrentInfo);
+                    print("x2p", x2p);
+                    print("x2p after Upgrade(\"Pro\") = " + x2p.Upgrade("Pro"), x2p);
+                    return 0;
+                case "brand":
+                    // brand: a few strings under Professional, Express, and Express with OEM Intel; then an image path
+                    foreach (var (edition, oem) in new[] { (PcmoverEdition.Professional, ""), (PcmoverEdition.Express, ""), (PcmoverEdition.Express, "Intel") })
+                    {
+                        PcmBrandUI.Resources.Init(edition, oem, "");
+                        Console.WriteLine($"{edition} oem={oem}: " + string.Join(" | ", new[] { "ProgramName", "Edition", "About", "UpgradeName" }.Select(n => $"{n}={PcmBrandUI.Resources.GetString(n)}")));
+                    }
+                    Console.WriteLine("splash.png: " + PcmBrandUI.Resources.BuildImageResourceString("splash.png"));
+                    return 0;
                 default:
-                    Console.WriteLine("Examples helpers LOGFILE LINE | script cscs|python VALUES... | popup [--lang XX] [--quick] [--hours N] [--minutes N]");
+                    Console.WriteLine("Examples helpers LOGFILE LINE | script cscs|python VALUES... | popup [--lang XX] [--quick] [--hours N] [--minutes N] | edition | brand");
                     return 1;
             }
         }
