@@ -298,7 +298,7 @@ namespace WinGetInstall.ViewModels
             {
                 using (Ping myPing = new Ping())
                 {
-                    returnValue = myPing.Send("8.8.8.8", 2000).Status == IPStatus.Success;
+                    returnValue = myPing.Send(Elretra.Tools.Helpers.ConfigHelper.GetStringSetting("PingAddress", "8.8.8.8"), 2000).Status == IPStatus.Success;
                 }
             }
             catch
