@@ -145,8 +145,9 @@ namespace WizardModule.Engine
             return a != null && b != null && string.Equals(a.AccountName, b.AccountName, StringComparison.OrdinalIgnoreCase);
         }
 
-        private static CustomizationResultInfo Failed(string message)
+        private CustomizationResultInfo Failed(string message)
         {
+            RetrieveUsers();
             return new CustomizationResultInfo { Result = CustomizationResult.Failed, Message = message };
         }
 
