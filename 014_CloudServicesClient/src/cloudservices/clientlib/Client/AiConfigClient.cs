@@ -50,11 +50,11 @@ namespace Elretra.CloudServices
                     AIState state;
                     try
                     {
-                        state = (AIState)(info["AIState"] ?? AIState.Ignore);
+                        state = (AIState)(info["AIState"] ?? AIState.Unknown);
                     }
                     catch
                     {
-                        state = AIState.Active;
+                        state = AIState.Enabled;
                     }
                     CloudServices.Interfaces.AIConfig config = new CloudServices.Interfaces.AIConfig()
                     {
