@@ -1,6 +1,8 @@
 // Short examples of the libraries: `Examples VERB ARGS...`.
 using System;
 using System.Linq;
+using Elretra.CloudServices.Client;
+using Elretra.CloudServices.Interfaces;
 using Elretra.Pcmover.ScriptApi;
 using Elretra.Tools.Helpers;
 
@@ -29,8 +31,33 @@ namespace Examples
                     var values = args.Skip(2).Select(a => a == "null" ? null : bool.TryParse(a, out bool b) ? b : (object)a).ToArray();
                     Console.WriteLine(string.Join(", ", converter.ArrayToScript(values)));
                     return 0;
+                case "cloud" when args.Length >= 2:
+                    // cloud SECRET: log in to the cloud service that App.config names, then use each of its clients
+                    var cloud = new CloudServicesClient(new LlTraceSource("Examples"));
+                    var token = cloud.Login("Examples", args[1], default).Result;
+                    Console.WriteLine($"Login: {(token == null ? "refused" : "token " + token.GetTokenAsync().Result)}");
+                    if (token == null)
+                        return 1;
+                    cloud.SetSessionToken(token);
+                    Console.WriteLine($"Update URLs: {cloud.UpdateUrlsAsync().Result}");
+                    var ai = cloud.GetAIClient();
+                    var edition = ai.MakeEditionsAndBuild("Pro", null, "1.0");
+                    var config = ai.GetAiConfigAsync(edition).Result;
+                    Console.WriteLine($"AI config: state {config.State}, engine {config.AIEngine}, proxy {config.ProxyServer}, build {config.Build}, database {config.DatabaseType}");
+                    var help = ai.GetAiAssistantConfigAsync("pcmoverhelp", edition).Result;
+                    Console.WriteLine($"Assistant {help.Name}: enabled {help.Enabled}, model {help.ModelName}, assistants API {help.UsesAssistantsApi}, responses API {help.UsesResponsesApi}");
+                    var limits = ai.GetAiLimitationsAsync(edition).Result;
+                    Console.WriteLine($"Limits: conversational {limits.Conversational}, restricted {limits.Restricted}");
+                    var risky = cloud.GetRiskyAppsClient();
+                    Console.WriteLine($"Report Example App as dangerous: {risky.ReportRiskyAppsAsync(new[] { new ReportRiskyApp { AppName = "Example App", Dangerous = true } }).Result}");
+                    foreach (var app in risky.CheckForRiskyAppsAsync(new[] { "Example App" }).Result)
+                        Console.WriteLine($"Check {app.AppName}: dangerous {app.Dangerous}");
+                    var info = risky.GetRiskyAppInfoAsync("Example App").Result;
+                    Console.WriteLine($"Info {info.AppName}: {info.AppState}, reported dangerous {info.ReportedDangerousCount}, safe {info.ReportedSafeCount}");
+                    Console.WriteLine($"Telemetry sent: {cloud.GetTelemetryClient().SendTelemetryAsync("{\"Event\":\"Examples\"}").Result}");
+                    return 0;
                 default:
-                    Console.WriteLine("Examples helpers LOGFILE LINE | script cscs|python VALUES...");
+                    Console.WriteLine("Examples helpers LOGFILE LINE | script cscs|python VALUES... | cloud SECRET");
                     return 1;
             }
         }
