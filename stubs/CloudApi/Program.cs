@@ -4,6 +4,7 @@
 using System.Collections.Concurrent;
 using System.Net;
 using System.Security.Cryptography.X509Certificates;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Xml.Linq;
 
@@ -17,7 +18,7 @@ if (!opts.TryGetValue("secret", out var secret) || !opts.TryGetValue("config", o
 }
 int port = int.Parse(opts.GetValueOrDefault("port", "5080"));
 bool https = opts.ContainsKey("cert");
-var config = JsonNode.Parse(File.ReadAllText(configFile))!;
+var config = JsonNode.Parse(File.ReadAllText(configFile), documentOptions: new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip })!;
 var api = $"{(https ? "https" : "http")}://127.0.0.1:{port}/llapi/1.0";
 
 var tokens = new ConcurrentDictionary<string, bool>();
