@@ -4,6 +4,8 @@ using System.Globalization;
 using System.Linq;
 using Elretra.Pcmover.Contracts;
 using Elretra.Pcmover.Edition;
+using Elretra.CloudServices.Client;
+using Elretra.CloudServices.Interfaces;
 using Elretra.Pcmover.ScriptApi;
 using Elretra.Tools.Helpers;
 using PCmoverPopup;
@@ -67,8 +69,33 @@ namespace Examples
                     }
                     Console.WriteLine("splash.png: " + PcmBrandUI.Resources.BuildImageResourceString("splash.png"));
                     return 0;
+                case "cloud" when args.Length >= 2:
+                    // cloud SECRET: log in to the cloud service that App.config names, then use each of its clients
+                    var cloud = new CloudServicesClient(new LlTraceSource("Examples"));
+                    var token = cloud.Login("Examples", args[1], default).Result;
+                    Console.WriteLine($"Login: {(token == null ? "refused" : "token " + token.GetTokenAsync().Result)}");
+                    if (token == null)
+                        return 1;
+                    cloud.SetSessionToken(token);
+                    Console.WriteLine($"Update URLs: {cloud.UpdateUrlsAsync().Result}");
+                    var ai = cloud.GetAIClient();
+                    var editionAndBuild = ai.MakeEditionsAndBuild("Pro", null, "1.0");
+                    var config = ai.GetAiConfigAsync(editionAndBuild).Result;
+                    Console.WriteLine($"AI config: state {config.State}, engine {config.AIEngine}, proxy {config.ProxyServer}, build {config.Build}, database {config.DatabaseType}");
+                    var help = ai.GetAiAssistantConfigAsync("pcmoverhelp", editionAndBuild).Result;
+                    Console.WriteLine($"Assistant {help.Name}: enabled {help.Enabled}, model {help.ModelName}, assistants API {help.UsesAssistantsApi}, responses API {help.UsesResponsesApi}");
+                    var limits = ai.GetAiLimitationsAsync(editionAndBuild).Result;
+                    Console.WriteLine($"Limits: conversational {limits.Conversational}, restricted {limits.Restricted}");
+                    var risky = cloud.GetRiskyAppsClient();
+                    Console.WriteLine($"Report Example App as dangerous: {risky.ReportRiskyAppsAsync(new[] { new ReportRiskyApp { AppName = "Example App", Dangerous = true } }).Result}");
+                    foreach (var app in risky.CheckForRiskyAppsAsync(new[] { "Example App" }).Result)
+                        Console.WriteLine($"Check {app.AppName}: dangerous {app.Dangerous}");
+                    var info = risky.GetRiskyAppInfoAsync("Example App").Result;
+                    Console.WriteLine($"Info {info.AppName}: {info.AppState}, reported dangerous {info.ReportedDangerousCount}, safe {info.ReportedSafeCount}");
+                    Console.WriteLine($"Telemetry sent: {cloud.GetTelemetryClient().SendTelemetryAsync("{\"Event\":\"Examples\"}").Result}");
+                    return 0;
                 default:
-                    Console.WriteLine("Examples helpers LOGFILE LINE | script cscs|python VALUES... | popup [--lang XX] [--quick] [--hours N] [--minutes N] | edition | brand");
+                    Console.WriteLine("Examples helpers LOGFILE LINE | script cscs|python VALUES... | popup [--lang XX] [--quick] [--hours N] [--minutes N] | edition | brand | cloud SECRET");
                     return 1;
             }
         }
