@@ -29,8 +29,12 @@ namespace Examples
                     var values = args.Skip(2).Select(a => a == "null" ? null : bool.TryParse(a, out bool b) ? b : (object)a).ToArray();
                     Console.WriteLine(string.Join(", ", converter.ArrayToScript(values)));
                     return 0;
+                case "wifi":
+                    // wifi [PORT]: host the WiFi Direct service on 127.0.0.1 and drive two devices through it
+                    WiFiExample.Run(args.Length > 1 ? int.Parse(args[1]) : 8731);
+                    return 0;
                 default:
-                    Console.WriteLine("Examples helpers LOGFILE LINE | script cscs|python VALUES...");
+                    Console.WriteLine("Examples helpers LOGFILE LINE | script cscs|python VALUES... | wifi [PORT]");
                     return 1;
             }
         }
