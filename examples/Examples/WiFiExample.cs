@@ -67,14 +67,15 @@ namespace Examples
             Environment.SetEnvironmentVariable("WiFiDirectFolder", radio);
             Trace.AutoFlush = true;  // the service's log (Start) is complete as it runs
             var address = $"net.tcp://127.0.0.1:{port}/LLWiFiDirectService";
+            var logDir = Path.Combine(Path.GetTempPath(), "wifi-example");  // Start logs to logDir + "\\WiFiServiceHost.log"
             var host = new ServiceHost(typeof(WiFiDirectListener), new Uri(address));
             host.AddServiceEndpoint(typeof(IWiFiDirectListener), new NetTcpBinding(SecurityMode.None), "WiFiDirectListener");
             host.Open();
-            Console.WriteLine($"Service at {address}, radio folder {radio}");
+            Console.WriteLine($"Service at {address}, radio folder {radio}, log {logDir}\\WiFiServiceHost.log");
             try
             {
-                var desktop = new WiFiDevice("Desktop", address + "/WiFiDirectListener", radio);
-                var laptop = new WiFiDevice("Laptop", address + "/WiFiDirectListener", radio);
+                var desktop = new WiFiDevice("Desktop", address + "/WiFiDirectListener", logDir);
+                var laptop = new WiFiDevice("Laptop", address + "/WiFiDirectListener", logDir);
                 Console.WriteLine($"Laptop: FindDevicesAsync -> {laptop.Service.FindDevicesAsync()}");
                 laptop.WaitFor("OnDeviceFound");
                 Console.WriteLine($"Laptop: ConnectAsync(Desktop) -> {laptop.Service.ConnectAsync("Desktop")}");

@@ -84,7 +84,7 @@ namespace Program.Tests
             var device = Open();
             device.Service.SetUserData("data of " + name);
             Environment.SetEnvironmentVariable("WiFiDirectDeviceName", name);
-            Assert.True(device.Service.Start(_radio));
+            Assert.True(device.Service.Start(Path.Combine(Path.GetTempPath(), "wifi-tests")));
             _started.Add(device);
             Assert.Equal("Started", device.Next("OnPublisherStatus")[1]);
             return device;
