@@ -94,8 +94,12 @@ namespace Examples
                     Console.WriteLine($"Info {info.AppName}: {info.AppState}, reported dangerous {info.ReportedDangerousCount}, safe {info.ReportedSafeCount}");
                     Console.WriteLine($"Telemetry sent: {cloud.GetTelemetryClient().SendTelemetryAsync("{\"Event\":\"Examples\"}").Result}");
                     return 0;
+                case "wifi":
+                    // wifi [PORT]: host the WiFi Direct service on 127.0.0.1 and drive two devices through it
+                    WiFiExample.Run(args.Length > 1 ? int.Parse(args[1]) : 8731);
+                    return 0;
                 default:
-                    Console.WriteLine("Examples helpers LOGFILE LINE | script cscs|python VALUES... | popup [--lang XX] [--quick] [--hours N] [--minutes N] | edition | brand | cloud SECRET");
+                    Console.WriteLine("Examples helpers LOGFILE LINE | script cscs|python VALUES... | popup [--lang XX] [--quick] [--hours N] [--minutes N] | edition | brand | cloud SECRET | wifi [PORT]");
                     return 1;
             }
         }
