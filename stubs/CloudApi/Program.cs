@@ -1,5 +1,6 @@
 // Stand-in for the Elretra cloud service (login, paths, AI config, risky apps, app components, telemetry),
-// written from the calls of Elretra.CloudServices.Client. Bound to 127.0.0.1 only.
+// written from the calls of Elretra.CloudServices.Client, and its OpenAI-compatible proxy (OpenAiProxy.cs).
+// Bound to 127.0.0.1 only. With a certificate, https on the port of the configuration's ProxyServer.
 // CloudApi --port N --secret S --config FILE [--cert PEM --key PEM]
 using System.Collections.Concurrent;
 using System.Net;
@@ -17,8 +18,9 @@ if (!opts.TryGetValue("secret", out var secret) || !opts.TryGetValue("config", o
     return 1;
 }
 int port = int.Parse(opts.GetValueOrDefault("port", "5080"));
-bool https = opts.ContainsKey("cert");
 var config = JsonNode.Parse(File.ReadAllText(configFile), documentOptions: new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip })!;
+int proxyPort = new Uri("https://" + (string?)config["Config"]?["ProxyServer"]).Port;
+bool https = opts.ContainsKey("cert") && proxyPort == port;
 var api = $"{(https ? "https" : "http")}://127.0.0.1:{port}/llapi/1.0";
 
 var tokens = new ConcurrentDictionary<string, bool>();
@@ -28,24 +30,33 @@ var telemetry = new ConcurrentQueue<string>();
 
 var builder = WebApplication.CreateBuilder();
 builder.Logging.SetMinimumLevel(LogLevel.Warning);
-builder.WebHost.ConfigureKestrel(k => k.Listen(IPAddress.Loopback, port, l =>
+builder.WebHost.ConfigureKestrel(k =>
 {
-    if (https)
-        l.UseHttps(X509Certificate2.CreateFromPemFile(opts["cert"], opts["key"]));
-}));
+    k.Listen(IPAddress.Loopback, port, l =>
+    {
+        if (https)
+            l.UseHttps(X509Certificate2.CreateFromPemFile(opts["cert"], opts["key"]));
+    });
+    if (opts.ContainsKey("cert") && !https)
+        k.Listen(IPAddress.Loopback, proxyPort, l => l.UseHttps(X509Certificate2.CreateFromPemFile(opts["cert"], opts["key"])));
+});
 var app = builder.Build();
 
-// Every call but login and paths carries the secret or an issued token.
+// Every call but login and paths carries the secret or an issued token; the proxy's calls also a session.
 app.Use(async (ctx, next) =>
 {
     var path = ctx.Request.Path.Value ?? "";
     var auth = ctx.Request.Headers["LLProxy-Authorization"].ToString();
     var token = auth.StartsWith("Bearer ") ? auth.Substring(7) : "";
-    if (path == "/llapi/1.0/login" || path == "/llapi/1.0/paths" || token == secret || tokens.ContainsKey(token))
+    bool proxy = path.StartsWith("/v1/");
+    if (path == "/llapi/1.0/login" || path == "/llapi/1.0/paths" || (token == secret || tokens.ContainsKey(token)) && (!proxy || ctx.Request.Headers["LLSession"].ToString() != ""))
         await next();
+    else if (proxy)
+        await OpenAiProxy.Refused().ExecuteAsync(ctx);
     else
         ctx.Response.StatusCode = 401;
 });
+OpenAiProxy.Map(app);
 
 app.MapPost("/llapi/1.0/login", async (HttpRequest req) =>
 {
@@ -135,7 +146,10 @@ app.MapPost("/llapi/1.0/ai/appcomponents/add", async (HttpRequest req) =>
     if ((await ReadJson(req))?["Applications"] is not JsonArray apps)
         return Refused();
     foreach (var a in apps)
+    {
         appComponents.Enqueue(a!.DeepClone());
+        Console.WriteLine($"app components reported: {a["Parent"]?["AppName"]} <- {string.Join(", ", a["Components"]?.AsArray().Select(c => (string?)c?["AppName"]) ?? [])}");
+    }
     return Success();
 });
 

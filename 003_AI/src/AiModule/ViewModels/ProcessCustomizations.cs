@@ -97,7 +97,7 @@ namespace AiModule.ViewModels
                                     Ts.TraceInformation($"No FullName matches found for {user.Name}");
                                     string message = string.Format(Resources.Error_CantProcessUserMapping, user.Name);
                                     Ts.TraceInformation(message);
-                                    WPFMessageBox.ShowDialogAsync(_Container, _EventAggregator, message, Resources.ERROR);
+                                    ShowError(message);
                                     continue;
                                 }
                                 else
@@ -242,6 +242,8 @@ namespace AiModule.ViewModels
                 }
             }, nameof(ApplyUserSettings));
         }
+        // In a method of its own, so that the user mapping above compiles without WPF's types (under Mono).
+        private void ShowError(string message) => WPFMessageBox.ShowDialogAsync(_Container, _EventAggregator, message, Resources.ERROR);
         private bool StringMatches(string s1, string s2)
         {
             if (string.IsNullOrEmpty(s1))

@@ -121,7 +121,7 @@ namespace AiModule.AiClasses.Libraries.OpenAi
                                         if (toolCall.Kind == ChatToolCallKind.Function)
                                         {
                                             Trace($"Calling function {toolCall.FunctionName} with {toolCall.FunctionArguments}");
-                                            string functionResult = await Assistant.ProcessFunctionCallAsync(toolCall.FunctionName, toolCall.FunctionArguments, this, cancellationToken);
+                                            string functionResult = await (Assistant.ProcessFunctionCallAsync(toolCall.FunctionName, toolCall.FunctionArguments, this, cancellationToken) ?? Task.FromResult<string>(null));
 
                                             if (functionResult == null)
                                             {
