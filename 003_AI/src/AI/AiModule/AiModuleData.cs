@@ -125,7 +125,7 @@ namespace AiModule
                 return false;
             }
 
-            if (AIConfig.State != AIState.Allow)
+            if (AIConfig.State != AIState.Enabled)
             {
                 Ts.TraceError($"AI Disabled by API. State: {AIConfig.State}, Reason: {AIConfig.Reason}");
                 return false;

@@ -33,6 +33,11 @@ namespace AiModule.AiClasses.Assistants
         /// <summary>
         /// Replace the additional instructions with this text.
         /// </summary>
-        ReplacementAdditionalInstructions
+        ReplacementAdditionalInstructions,
+
+        /// <summary>
+        /// Every data item's prompt, to give a session all its data at once.
+        /// </summary>
+        Complete
     }
 }

@@ -19,7 +19,7 @@ namespace AiModule.AiClasses
 			if (ModelInfo != null && ModelInfo.CanCalculateCost)
 			{
 				var inputCost = ModelInfo.CostPer1mInput * promptTokens / 1000000;
-				var outputCost = ModelInfo.CostPer1mInput * completionTokens / 1000000;
+				var outputCost = ModelInfo.CostPer1mOutput * completionTokens / 1000000;
 				cost = inputCost + outputCost;
 				AiEngineModel.TotalCost += cost;
 

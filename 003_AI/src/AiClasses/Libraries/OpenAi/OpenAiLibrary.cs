@@ -88,7 +88,7 @@ namespace AiModule.AiClasses.Libraries.OpenAi
                         UserAgentApplicationId = "PCmover",
                     };
                 }
-                OpenAIResponseClient client = new OpenAIResponseClient(model, cred, options);
+                ResponsesClient client = new ResponsesClient(cred, options);
                 resp = new ResponsesClientWrapper(client, Ts);
             }
             return resp;

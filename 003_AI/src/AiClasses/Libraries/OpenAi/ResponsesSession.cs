@@ -45,7 +45,7 @@ namespace AiModule.AiClasses.Libraries.OpenAi
                 string instructions = state.PrepareUserPrompt(string.Empty);
 
                 Status = Resources.Status_WaitingForAiEngine;
-                OpenAIResponse response = await Client.CreateResponseAsync(instructions, userText, EngineModel.Model.ModelName, state.PromptId, state.PromptVersion);
+                ResponseResult response = await Client.CreateResponseAsync(instructions, userText, EngineModel.Model.ModelName, state.PromptId, state.PromptVersion);
 
                 if (response != null)
                 {

@@ -67,7 +67,7 @@ public class MockConfigApi : IAiConfigApi
 			AppId = string.Empty,
 			ReportedDangerousCount = 42,
 			ReportedSafeCount = 0,
-			AppState = RiskyAppState.Undecided
+			AppState = RiskyAppState.Unknown
 		});
 	}
 

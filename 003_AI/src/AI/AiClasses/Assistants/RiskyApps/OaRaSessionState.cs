@@ -56,10 +56,10 @@ namespace AiModule.AiClasses.Assistants.RiskyApps
         /// <inheritdoc/>
         public override string PrepareUserPrompt(string prompt)
         {
-            List<AiRiskyAppInfo> aiData = new List<AiRiskyAppInfo>();
+            List<AiAppInfo> aiData = new List<AiAppInfo>();
             foreach (var app in RiskyApps)
             {
-                aiData.Add(new AiRiskyAppInfo(app));
+                aiData.Add(new AiAppInfo(app));
             }
 
             string userPrompt = BinaryData.FromObjectAsJson(aiData).ToString();

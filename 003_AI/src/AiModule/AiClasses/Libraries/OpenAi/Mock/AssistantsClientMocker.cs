@@ -41,7 +41,7 @@ namespace AiModule.AiClasses.Libraries.OpenAi.Mock
 		//--------------------------------------------------------------------------------------
 		public Task<IEnumerable<IRunStep>> GetRunStepsAsync(string threadId, string runId, CancellationToken ct = default)
 		{
-			return null;
+			return Task.FromResult<IEnumerable<IRunStep>>(null);
 		}
 
 		//--------------------------------------------------------------------------------------

@@ -29,7 +29,7 @@ namespace AiModule.AiClasses.Libraries.OpenAi.Wrap
 		//--------------------------------------------------------------------------------------
 		public IResponsesClient GetResponsesClient(string modelName, string OpenAiKey)
 		{
-			return new ResponsesClientWrapper(new OpenAIResponseClient(modelName, OpenAiKey), _ts);
+			return new ResponsesClientWrapper(new ResponsesClient(OpenAiKey), _ts);
 		}
 	}
 }

@@ -11,17 +11,17 @@ namespace AiModule.AiClasses.Libraries.OpenAi.Wrap
 {
 	internal class ResponsesClientWrapper : IResponsesClient
 	{
-		private OpenAIResponseClient _client;
+		private ResponsesClient _client;
 		private string _responseId;
 		LlTraceSource _ts;
 		//--------------------------------------------------------------------------------------
 
-		public ResponsesClientWrapper(OpenAIResponseClient client, LlTraceSource ts)
+		public ResponsesClientWrapper(ResponsesClient client, LlTraceSource ts)
 		{
 			_client = client;
 			_ts = ts;
 		}
-		public async Task<OpenAIResponse> CreateResponseAsync(string instructions, string message,
+		public async Task<ResponseResult> CreateResponseAsync(string instructions, string message,
 			string model, string promptId, string promptVersion, CancellationToken ct = default)
 		{
 			try
@@ -63,7 +63,7 @@ namespace AiModule.AiClasses.Libraries.OpenAi.Wrap
 				// Just reading the content ourselves turns out to be much easier!
 				var response = await _client.CreateResponseAsync(BinaryContent.Create(BinaryData.FromObjectAsJson(data)),
 					new RequestOptions { CancellationToken = ct });
-				var ai = ModelReaderWriter.Read<OpenAIResponse>(response.GetRawResponse().Content);
+				var ai = ModelReaderWriter.Read<ResponseResult>(response.GetRawResponse().Content);
 
 				// Keep the ID for next time. It's used to link the chained turns.
 				_responseId = ai.Id;

@@ -8,6 +8,6 @@ namespace AiModule.AiClasses.Libraries.OpenAi.Wrap;
 internal interface IResponsesClient
 {
     /// <summary>Creates a Responses API non-streaming response using a prompt ID.</summary>
-    Task<OpenAIResponse> CreateResponseAsync(string instructions, string message, string model, string promptId,
+    Task<ResponseResult> CreateResponseAsync(string instructions, string message, string model, string promptId,
         string promptVersion, CancellationToken ct = default);
 }
