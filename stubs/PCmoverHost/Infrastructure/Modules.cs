@@ -1,6 +1,7 @@
 // Stand-in for the PCmover application's module contracts (PCmover.Infrastructure): the region names
 // of its shell, the base of view-models that use the engine, the interfaces by which the host calls
 // the AI module, and the edition data that an edition module hands to the host.
+using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using Elretra.Pcmover.Contracts;
@@ -47,6 +48,8 @@ namespace PCmover.Infrastructure
 
     public interface IAiRiskyApps
     {
+        /// <summary>Asks the AI which of the risky applications are hardware specific; returns those.</summary>
+        Task<IEnumerable<RiskyApp>> AskAboutRiskyAppsAsync(IEnumerable<RiskyApp> riskyApps, CancellationToken cancellationToken = default);
     }
 
     public interface IEditionData

@@ -8,12 +8,15 @@ namespace WizardModule
         string LogFolder { get; }
         /// <summary>The AI answers from its built-in mock, not from the cloud.</summary>
         bool MockAi { get; }
+        /// <summary>The cloud client the AI module reads its configuration through when MockAi is off.</summary>
+        Elretra.CloudServices.Client.CloudServicesClient CloudServices { get; }
     }
 
     public class WizardParameters : IWizardParameters
     {
         public string LogFolder { get; set; }
         public bool MockAi { get; set; }
+        public Elretra.CloudServices.Client.CloudServicesClient CloudServices { get; set; }
     }
 
     public class PcmoverTelemetry
