@@ -53,9 +53,14 @@ static class Program
         Console.WriteLine($"Edition: {edition.Data.EditionId.Edition}");
         var aiModule = new AiModuleModule(container, container.Resolve<IRegionManager>());
         bool started = aiModule.DeferredInitializeAsync().Result;
-        Console.WriteLine(started ? "AI module started." : $"AI module did not start; see {Path.Combine(logFolder, "PcmoverAi.log")}.");
         if (!started)
+        {
+            Console.WriteLine($"AI module did not start; see {Path.Combine(logFolder, "PcmoverAi.log")}.");
             return 1;
+        }
+        var data = container.Resolve<AiModuleData>();
+        Console.WriteLine($"AI module started: state {data.AIConfig.State}, proxy {data.AIConfig.ProxyServer}, query limits {data.SessionConversationLimit.Max}/{data.SessionRestrictedLimit.Max}, " +
+            "assistants " + string.Join(", ", data.Assistants.Where(a => a.AssistantConfig.Enabled).Select(a => $"{a.AssistantName} ({a.AssistantConfig.ModelName ?? "no model"})")) + ".");
 
         var host = new Host(container, engine, eventAggregator);
         string line;

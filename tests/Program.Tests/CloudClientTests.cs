@@ -26,13 +26,17 @@ namespace Program.Tests
 #endif
         private readonly Process _process;
 
-        public CloudApiServer()
+        public CloudApiServer() : this(null) { }
+
+        /// <summary>Starts it with the configuration as edited.</summary>
+        internal CloudApiServer(Action<JObject> edit)
         {
             var port = new Uri(ConfigurationManager.AppSettings["AIAPIServer"]).Port;
             var dir = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/CloudApi/bin", Configuration, "net10.0"));
             var config = JObject.Parse(File.ReadAllText(Path.Combine(dir, "cloudapi.json")));
             foreach (var api in new[] { "responses", "assistants", "chat" })
                 config["Assistants"][api] = new JObject { ["Model"] = "gpt-4o-mini", ["API"] = api, ["Assistant"] = "asst", ["PromptId"] = "p1", ["Options"] = "a=1;bad;b=2" };
+            edit?.Invoke(config);
             var file = Path.GetTempFileName();
             File.WriteAllText(file, config.ToString());
             _process = Process.Start(new ProcessStartInfo("dotnet", $"\"{dir}/CloudApi.dll\" --port {port} --secret {ConfigurationManager.AppSettings["APISecret"]} --config \"{file}\"")
@@ -50,6 +54,7 @@ namespace Program.Tests
         }
     }
 
+    [Collection("CloudApi")]
     public class CloudClientTests : IClassFixture<CloudApiServer>
     {
         private static readonly string Secret = ConfigurationManager.AppSettings["APISecret"];
