@@ -51,8 +51,6 @@ namespace Examples
                     }
                     Console.WriteLine("splash.png: " + PcmBrandUI.Resources.BuildImageResourceString("splash.png"));
                     return 0;
-                default:
-                    Console.WriteLine("Examples helpers LOGFILE LINE | script cscs|python VALUES... | edition | brand");
                 case "cloud" when args.Length >= 2:
                     // cloud SECRET: log in to the cloud service that App.config names, then use each of its clients
                     var cloud = new CloudServicesClient(new LlTraceSource("Examples"));
@@ -63,12 +61,12 @@ namespace Examples
                     cloud.SetSessionToken(token);
                     Console.WriteLine($"Update URLs: {cloud.UpdateUrlsAsync().Result}");
                     var ai = cloud.GetAIClient();
-                    var edition = ai.MakeEditionsAndBuild("Pro", null, "1.0");
-                    var config = ai.GetAiConfigAsync(edition).Result;
+                    var editions = ai.MakeEditionsAndBuild("Pro", null, "1.0");
+                    var config = ai.GetAiConfigAsync(editions).Result;
                     Console.WriteLine($"AI config: state {config.State}, engine {config.AIEngine}, proxy {config.ProxyServer}, build {config.Build}, database {config.DatabaseType}");
-                    var help = ai.GetAiAssistantConfigAsync("pcmoverhelp", edition).Result;
+                    var help = ai.GetAiAssistantConfigAsync("pcmoverhelp", editions).Result;
                     Console.WriteLine($"Assistant {help.Name}: enabled {help.Enabled}, model {help.ModelName}, assistants API {help.UsesAssistantsApi}, responses API {help.UsesResponsesApi}");
-                    var limits = ai.GetAiLimitationsAsync(edition).Result;
+                    var limits = ai.GetAiLimitationsAsync(editions).Result;
                     Console.WriteLine($"Limits: conversational {limits.Conversational}, restricted {limits.Restricted}");
                     var risky = cloud.GetRiskyAppsClient();
                     Console.WriteLine($"Report Example App as dangerous: {risky.ReportRiskyAppsAsync(new[] { new ReportRiskyApp { AppName = "Example App", Dangerous = true } }).Result}");
@@ -79,7 +77,7 @@ namespace Examples
                     Console.WriteLine($"Telemetry sent: {cloud.GetTelemetryClient().SendTelemetryAsync("{\"Event\":\"Examples\"}").Result}");
                     return 0;
                 default:
-                    Console.WriteLine("Examples helpers LOGFILE LINE | script cscs|python VALUES... | cloud SECRET");
+                    Console.WriteLine("Examples helpers LOGFILE LINE | script cscs|python VALUES... | edition | brand | cloud SECRET");
                     return 1;
             }
         }

@@ -132,6 +132,9 @@ class Host
                 Ask(rest);
                 break;
             case "apply":
+                // As on the screen, Apply is offered only while changes are pending.
+                if (!(Details.PendingCustomizations.CustomizationItems?.Count > 0))
+                    throw new ArgumentException("no pending changes to apply");
                 Details.ApplyCustomizations.Execute();
                 Console.WriteLine("Applied:\n" + Details.AppliedCustomizations);
                 break;
