@@ -13,7 +13,7 @@ namespace AiModule.AiClasses.Assistants.TransferDetails.Data
     public void Reject(AiCustomizedItem item)
     {
       _rejected.Add(item);
-      SetString(string.Join("\n", _rejected.Select(i => i.GetRejectString())));
+      SetString(string.Join("\n", _rejected.Select(i => $"{i.Action} {i.Type} \"{i.Name}\": {i.GetRejectString()}")));
     }
 
     protected override string GetSystemPromptExplanation(SystemPromptType systemPromptType)
