@@ -137,6 +137,7 @@ class Host
                     throw new ArgumentException("no pending changes to apply");
                 Details.ApplyCustomizations.Execute();
                 Console.WriteLine("Applied:\n" + Details.AppliedCustomizations);
+                PrintPending();
                 break;
             case "remove":
                 var items = Details.PendingCustomizations.CustomizationItems;
@@ -231,6 +232,8 @@ class Host
         var items = Details.PendingCustomizations.CustomizationItems;
         for (int i = 0; i < (items?.Count ?? 0); i++)
             Console.WriteLine($"  pending {i + 1}: {items[i]}");
+        var definition = _container.Resolve<IMigrationDefinition>();
+        Console.WriteLine($"  AiCustomizationsPending={definition.AiCustomizationsPending} DirtyCustomizationItems={definition.DirtyCustomizationItems}");
     }
 
     private static void Wait(Func<bool> busy)

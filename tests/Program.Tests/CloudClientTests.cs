@@ -29,7 +29,7 @@ namespace Program.Tests
         public CloudApiServer() : this(null) { }
 
         /// <summary>Starts it with the configuration as edited.</summary>
-        internal CloudApiServer(Action<JObject> edit)
+        internal CloudApiServer(Action<JObject> edit, string moreArgs = "")
         {
             var port = new Uri(ConfigurationManager.AppSettings["AIAPIServer"]).Port;
             var dir = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../../stubs/CloudApi/bin", Configuration, "net10.0"));
@@ -39,12 +39,21 @@ namespace Program.Tests
             edit?.Invoke(config);
             var file = Path.GetTempFileName();
             File.WriteAllText(file, config.ToString());
-            _process = Process.Start(new ProcessStartInfo("dotnet", $"\"{dir}/CloudApi.dll\" --port {port} --secret {ConfigurationManager.AppSettings["APISecret"]} --config \"{file}\"")
+            _process = Process.Start(new ProcessStartInfo("dotnet", $"\"{dir}/CloudApi.dll\" --port {port} --secret {ConfigurationManager.AppSettings["APISecret"]} --config \"{file}\" {moreArgs}")
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true
             });
             Assert.StartsWith("CloudApi listening", _process.StandardOutput.ReadLine());
+        }
+
+        /// <summary>The next line of its output that starts so, or null after 5 seconds.</summary>
+        internal string ReadOutput(string start)
+        {
+            for (var line = _process.StandardOutput.ReadLineAsync(); line.Wait(5000) && line.Result != null; line = _process.StandardOutput.ReadLineAsync())
+                if (line.Result.StartsWith(start))
+                    return line.Result;
+            return null;
         }
 
         public void Dispose()
