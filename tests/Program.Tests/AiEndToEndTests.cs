@@ -101,6 +101,8 @@ namespace Program.Tests
                 Ask(details, "How big is the Taxes folder in Documents?"));
             Assert.Equal(@"The Pictures group holds 2 files (55574528 bytes) in C:\Users\alice\Pictures.", Ask(details, "How many files are in my Pictures?"));
             Assert.Null(details.PendingCustomizations.CustomizationItems);
+            // A group the engine lacks: the function gives no result, and the module reports the failure.
+            Assert.StartsWith("Unexpected status Failure", Ask(details, "How many files are in my Videos?"));
         }
 
         [Fact]
