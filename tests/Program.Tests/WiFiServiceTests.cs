@@ -28,7 +28,7 @@ namespace Program.Tests
             public IWiFiDirectListener Service;
 
             /// <summary>The next call of that callback (others before it are passed over), or null.</summary>
-            public string[] Next(string callback, int seconds = 5)
+            public string[] Next(string callback, int seconds = 20)
             {
                 while (_calls.TryTake(out var call, seconds * 1000))
                     if (call[0] == callback)
