@@ -27,7 +27,7 @@ namespace Examples
                     var telemetry = new TelemetryData(ts, new TelemetryFile { IsEnabled = false }) { Title = "Examples", Step = "helpers" };
                     telemetry.AddEvent("Start", args[2]);
                     telemetry.AddEvent("End", args[1]);
-                    Console.WriteLine($"Logged to {ts.LogFileName}");
+                    Console.WriteLine($"Logged to {args[1]}");
                     Console.WriteLine(telemetry.SaveToString());
                     return 0;
                 case "script" when args.Length >= 2:

@@ -51,8 +51,6 @@ namespace Elretra.Tools.Helpers
             set => _logFile.PreviousLogFileSettingName = value;
         }
 
-        public string LogFileName => _logFile.LogFileName;
-
         /// <summary>
         /// Sends the events to logFileName, unless the enabled setting switches the log off.
         /// </summary>

@@ -23,15 +23,15 @@ namespace Elretra.Tools.Helpers
         /// <summary>
         /// Names the file and applies the settings: the enabled setting, then what becomes of a file left by an earlier run.
         /// With KeepPrevious it is moved to previousLogFileName, else to the file the previous-file setting names,
-        /// else to "name.previous.ext" beside it. Returns the name of the kept file, or null.
+        /// else to "name.previous.ext" beside it.
         /// </summary>
-        public string Init(string logFileName, string previousLogFileName = null)
+        public void Init(string logFileName, string previousLogFileName = null)
         {
             LogFileName = logFileName;
             if (!string.IsNullOrEmpty(EnabledSettingName))
                 IsEnabled = ConfigHelper.GetBoolSetting(EnabledSettingName, IsEnabled);
             if (!IsEnabled || !File.Exists(logFileName))
-                return null;
+                return;
 
             if (PreviousFileAction == PreviousLogFileAction.KeepPrevious)
             {
@@ -41,12 +41,9 @@ namespace Elretra.Tools.Helpers
                                    Path.GetFileNameWithoutExtension(logFileName) + ".previous" + Path.GetExtension(logFileName));
                 File.Copy(logFileName, previous, true);
                 File.Delete(logFileName);
-                return previous;
             }
-
-            if (!AllowAppend)
+            else if (!AllowAppend)
                 File.Delete(logFileName);
-            return null;
         }
     }
 }
