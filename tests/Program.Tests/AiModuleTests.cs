@@ -88,6 +88,12 @@ namespace Program.Tests
             var definition = host.Container.Resolve<IMigrationDefinition>();
             Assert.True(definition.IsPcmoverHelpAiEnabled && definition.IsAppInfoAiEnabled && definition.IsTransferDetailsAiEnabled);
 
+            // Started again, the module applies the policy as it stands, by the assistant's configuration name.
+            host.Engine.Policy.AI.Assistants["pcmoverhelp"] = false;
+            Assert.True(await host.Module.DeferredInitializeAsync());
+            Assert.False(host.Data.GetAssistantInfo(AiAssistantType.PcmoverHelp).AssistantConfig.Enabled);
+            Assert.Equal(4, host.Data.Assistants.Count(a => a.AssistantConfig.Enabled));
+
             var disabled = new AiTestHost(edit: engine => engine.Policy.AI.IsEnabled = false);
             Assert.False(await disabled.Module.DeferredInitializeAsync());
         }
@@ -232,6 +238,10 @@ namespace Program.Tests
             var complete = manager.GetSystemPrompt(SystemPromptType.Complete);
             Assert.Contains("\"Files\"", complete);
             Assert.Contains("{\"Step\":1}", complete);
+
+            // A cleared item is a change too.
+            manager.Set(new AiPcmoverHelpData { TitleOfCurrentPage = "", TelemetryString = "{\"Step\":1}" });
+            Assert.Contains("called \"\"", manager.GetSystemPrompt(SystemPromptType.AddonSystemMessage));
         }
 
         [Fact]
@@ -302,12 +312,15 @@ namespace Program.Tests
         [Fact]
         public async Task ModuleReadsTheCloudConfigurationAndDoesNotStartWhenAiIsNotEnabled()
         {
-            using (new CloudApiServer())
+            using (new CloudApiServer(config => config["Assistants"]["riskyapps"]["Enabled"] = false))
             {
                 var host = new AiTestHost(mockAi: false);
                 Assert.True(await host.Module.DeferredInitializeAsync());
                 Assert.Equal(40, host.Data.SessionConversationLimit.Max);
                 Assert.Equal("gpt-4o-mini", host.Data.GetAssistantInfo(AiAssistantType.PcmoverHelp).AssistantConfig.ModelName);
+                // An assistant that the cloud disables stays so when the module is started again.
+                Assert.True(await host.Module.DeferredInitializeAsync());
+                Assert.False(host.Data.GetAssistantInfo(AiAssistantType.RiskyApps).AssistantConfig.Enabled);
             }
 
             using (new CloudApiServer(config => config["Config"]["AIState"] = "NotAuthorized"))
@@ -315,6 +328,7 @@ namespace Program.Tests
                 var host = new AiTestHost(mockAi: false);
                 Assert.False(await host.Module.DeferredInitializeAsync());
                 Assert.Equal(AIState.NotAuthorized, host.Data.AIConfig.State);
+                Assert.False(await host.Module.DeferredInitializeAsync());
             }
         }
     }

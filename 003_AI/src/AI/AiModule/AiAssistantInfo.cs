@@ -21,5 +21,11 @@ namespace AiModule
         public string AssistantName { get; }
         public AiLibraryType LibraryType { get; }
         public AiAssistantConfig AssistantConfig { get; }
+
+        /// <summary>The name that the cloud configuration and the policy know the assistant by.</summary>
+        public string ConfigName { get; set; }
+
+        /// <summary>Enabled as configured (cloud and local setting), before the policy.</summary>
+        public bool ConfigEnabled { get; set; }
     }
 }

@@ -90,7 +90,7 @@ namespace AiModule
 
             foreach (var assistant in Assistants)
             {
-                assistant.AssistantConfig.Enabled = PolicyData.IsAssistantEnabled(assistant.AssistantName);
+                assistant.AssistantConfig.Enabled = assistant.ConfigEnabled && PolicyData.IsAssistantEnabled(assistant.ConfigName);
                 Ts.TraceInformation($"  {assistant.AssistantName} enabled={assistant.AssistantConfig.Enabled}");
             }
         }
@@ -101,7 +101,7 @@ namespace AiModule
         /// <returns>True if Initialized, False if error.</returns>
         public async Task<bool> Init(CancellationToken ct = default)
         {
-            if (AIConfig != null)
+            if (AIConfig != null && AIConfig.State == AIState.Enabled)
             {
                 UpdateSettings();
                 return true;
@@ -172,12 +172,13 @@ namespace AiModule
                 assistantConfig.AssistantsApiName = string.Empty;
 
             assistantConfig.Enabled = ConfigHelper.GetBoolSetting($"Ai{assistantType}Enabled", assistantConfig.Enabled);
+            var configEnabled = assistantConfig.Enabled;
             if (assistantConfig.Enabled)
                 assistantConfig.Enabled = PolicyData.IsAssistantEnabled(configName);
 
             var libraryType = GetConfigLibraryType($"Ai{assistantType}Library", AiLibraryType.OpenAi);
 
-            var assistantInfo = new AiAssistantInfo(assistantType, assistantName, libraryType, assistantConfig);
+            var assistantInfo = new AiAssistantInfo(assistantType, assistantName, libraryType, assistantConfig) { ConfigName = configName, ConfigEnabled = configEnabled };
             Assistants.Add(assistantInfo);
 
             return assistantInfo.AssistantConfig.Enabled;

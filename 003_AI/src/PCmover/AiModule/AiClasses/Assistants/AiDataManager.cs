@@ -22,8 +22,8 @@ namespace AiModule.AiClasses.Assistants
       var changed = false;
       if (_dataString != newDataString)
       {
-        _dataString = newDataString;
         changed = !string.IsNullOrEmpty(_dataString) || !string.IsNullOrEmpty(newDataString);
+        _dataString = newDataString;
         if (changed)
         {
           IsChanged = true;

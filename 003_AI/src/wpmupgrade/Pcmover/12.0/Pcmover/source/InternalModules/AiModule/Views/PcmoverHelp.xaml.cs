@@ -29,7 +29,7 @@ namespace AiModule.Views
 
         private async void ListView_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            if (TheList.SelectedIndex == TheList.Items.Count - 1)
+            if (TheList.Items.Count > 0 && TheList.SelectedIndex == TheList.Items.Count - 1)
             {
                 await Task.Delay(100);
                 object item = TheList.Items[TheList.Items.Count - 1];
