@@ -246,7 +246,9 @@ namespace WinGetInstall
                                 process.Kill();
                             }
                             catch { }
+                            app.State = AppState.Failed;
                             ts.TraceInformation("Uninstall operation timed out.");
+                            return -1;
                         }
                         // Ensure output reading ends
                         else
@@ -254,7 +256,9 @@ namespace WinGetInstall
                     }
                     catch (Exception e)
                     {
+                        app.State = AppState.Failed;
                         ts.TraceInformation($"Uninstall error: {e.Message}");
+                        return -1;
                     }
                     app.State = GetUninstallState(process.ExitCode);
                     return process.ExitCode;

@@ -58,7 +58,7 @@ namespace Program.Tests
         }
 
         [Fact]
-        public async Task InstallKillsAWingetThatOutlivesTheTimeout()
+        public async Task InstallAndUninstallKillAWingetThatOutlivesTheTimeout()
         {
             var watch = Stopwatch.StartNew();
             var app = new InstallableApp { Id = "Test.Slow", Name = "Slow", State = AppState.Install };
@@ -69,6 +69,10 @@ namespace Program.Tests
             // killed: the stand-in would have recorded the install 3 seconds in
             await Task.Delay(TimeSpan.FromSeconds(3.5) - watch.Elapsed);
             Assert.Empty(File.ReadAllLines(state));
+
+            File.WriteAllLines(state, new[] { "Test.Slow" });
+            Assert.Equal(-1, await winGet.UninstallAsync(app));
+            Assert.Equal(AppState.Failed, app.State);
         }
 
         [Fact]

@@ -95,10 +95,12 @@ namespace WinGetInstall.ViewModels
             }
 
             // Now install all of the apps that need to be installed (or upgraded)
-            foreach (var app in Apps.Where(x => x.State == AppState.Install))
+            foreach (var app in Apps.Where(x => x.State == AppState.Install || x.State == AppState.Failed && failedInstalls.Contains(x)))
             {
                 ts.TraceInformation("Installing " + app.Id + " (" + app.Name + ")");
                 var result = await winGet.InstallAsync(app);
+                if (app.State == AppState.Failed)
+                    failedInstalls.Add(app);
                 if (app.State == AppState.Finished || app.State == AppState.AlreadyInstalled || app.State == AppState.NotAvailable)
                 {
                     RemoveRegistryString(app.Id, InstallValueName);
@@ -346,6 +348,7 @@ namespace WinGetInstall.ViewModels
         private readonly IEventAggregator eventAggregator;
         private readonly IUnityContainer container;
         private bool isBusy;
+        private readonly HashSet<InstallableApp> failedInstalls = new HashSet<InstallableApp>();  // installs that failed: Start tries them again
         private WinGet winGet;
         private Elretra.Tools.Helpers.LlTraceSource ts;
         private ObservableCollection<InstallableApp> _apps;
