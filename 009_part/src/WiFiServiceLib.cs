@@ -243,6 +243,7 @@ namespace WiFiServiceLib
                 case ConnectState.SUSPENDED:
                 case ConnectState.DISCONNECTING:
                     State = ConnectState.CONNECTED;
+                    ConnectedSession = args.Session;
                     DisconnectAsync(args.Session);
                     ConnectedDevice = null;
                     ConnectedSession = null;
@@ -483,7 +484,7 @@ namespace WiFiServiceLib
 
                 listener.Start();
 
-                FindDevicesTask = Task.Run(async () =>
+                FindDevicesTask = Task.Run(() =>
                 {
                     try
                     {
@@ -495,7 +496,7 @@ namespace WiFiServiceLib
                                 FindDevicesAsync();
                             }
                             Ts.Token.ThrowIfCancellationRequested();
-                            await Task.Delay(30000, Ts.Token);
+                            Task.Delay(30000, Ts.Token).GetAwaiter().GetResult();  // waits on this thread: the execution state belongs to the thread that set it
                         }
                     }
                     catch (TaskCanceledException)

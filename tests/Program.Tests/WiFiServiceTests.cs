@@ -7,6 +7,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
 using WiFiServiceLib;
 using Xunit;
 
@@ -20,6 +21,9 @@ namespace Program.Tests
     {
         [DllImport("libpowrprof.so")]
         private static extern int PowerDeliverNotification(uint type);
+
+        [DllImport("libpowrprof.so")]
+        private static extern int PowerSystemRequiredThreads();
 
         [CallbackBehavior(UseSynchronizationContext = false, ConcurrencyMode = ConcurrencyMode.Multiple)]
         private class Device : IWiFiDirectCallbacks
@@ -159,6 +163,32 @@ namespace Program.Tests
             PowerDeliverNotification(WiFiDirectListener.PBT_APMSUSPEND);
             PowerDeliverNotification(WiFiDirectListener.PBT_APMRESUMEAUTOMATIC);
             Assert.Equal(new[] { "OnReconnecting", "Peer" }, here.Next("OnReconnecting"));
+        }
+
+        [Fact]
+        public void AConnectionThatCompletesWhileSuspendedIsTakenDown()
+        {
+            Start("Peer");
+            var here = Start("Here");
+            var other = Start("Other");
+            Assert.True(here.Service.ConnectAsync("Peer"));
+            Assert.NotNull(here.Next("OnConnected"));
+            PowerDeliverNotification(WiFiDirectListener.PBT_APMSUSPEND);
+
+            Assert.True(other.Service.ConnectAsync("Here"));
+            var session = other.Next("OnConnected")[1];
+            Assert.Equal(session, other.Next("OnDisconnected", 5)?[1]);
+        }
+
+        [Fact]
+        public void StopReleasesTheKeepAwakeStateThatDiscoveryHeld()
+        {
+            int before = PowerSystemRequiredThreads();
+            var here = Start("Here");
+            Assert.True(SpinWait.SpinUntil(() => PowerSystemRequiredThreads() == before + 1, 5000));
+            here.Service.StopAsync();
+            _started.Remove(here);
+            Assert.True(SpinWait.SpinUntil(() => PowerSystemRequiredThreads() == before, 5000));
         }
     }
 }
