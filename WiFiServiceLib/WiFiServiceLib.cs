@@ -275,7 +275,7 @@ namespace WiFiServiceLib
             switch (State)
             {
                 case ConnectState.CONNECTING:
-                case WiFiServiceLib.WiFiDirectListener.ConnectState.ACCEPTING:
+                case ConnectState.ACCEPTING:
                 case ConnectState.DISCONNECTING:
                     State = ConnectState.DISCONNECTED;
                     ConnectedDevice = null;
@@ -582,9 +582,9 @@ namespace WiFiServiceLib
                         return false;
 
                     case ConnectState.CONNECTING:
-                    case WiFiServiceLib.WiFiDirectListener.ConnectState.ACCEPTING:
-                    case WiFiServiceLib.WiFiDirectListener.ConnectState.SUSPENDED:
-                    case WiFiServiceLib.WiFiDirectListener.ConnectState.RECONNECTING:
+                    case ConnectState.ACCEPTING:
+                    case ConnectState.SUSPENDED:
+                    case ConnectState.RECONNECTING:
                         State = ConnectState.DISCONNECTING;
                         break;
 
