@@ -51,10 +51,10 @@ namespace WiFiServiceHost
 			try
 			{
 				// Create the service. The URL is private to this system.
-				Uri[] basedaddress = new Uri[1] {
+				Uri[] baseAddresses = new Uri[1] {
 					new Uri ("net.pipe://localhost/LLWiFiDirectService")
 				};
-				wifiservice = new ServiceHost(typeof(WiFiDirectListener), basedaddress);
+				wifiservice = new ServiceHost(typeof(WiFiDirectListener), baseAddresses);
 				NetNamedPipeBinding binding = new NetNamedPipeBinding()
 				{
 					ReceiveTimeout = new TimeSpan(24, 0, 0), // this is a suggested value
