@@ -81,8 +81,7 @@ namespace Elretra.Tools.Helpers
         {
             try
             {
-                var s = JsonConvert.SerializeObject(this, Newtonsoft.Json.Formatting.None, _jsonSettings);
-                return s;
+                return JsonConvert.SerializeObject(this, Newtonsoft.Json.Formatting.None, _jsonSettings);
             }
             catch (Exception ex)
             {
