@@ -44,8 +44,8 @@ namespace Elretra.Tools.Helpers
 		{
 			try
 			{
-                using (var lhKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
-                    return lhKey.OpenSubKey(GetPcmoverKeyPath(key), writable);
+                using (var lmKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32))
+                    return lmKey.OpenSubKey(GetPcmoverKeyPath(key), writable);
 			}
 			catch {}
 			return null;
@@ -121,15 +121,15 @@ namespace Elretra.Tools.Helpers
                 var tb = GetStringValue(key, RegHelper.PcmoverReg_Brand_Value);
                 if (!string.IsNullOrEmpty(tb))
                 {
-                    var unit = GetStringValue(key, RegHelper.PcmoverReg_BrandUi_Value);
-                    if (!string.IsNullOrEmpty(unit))
+                    var tbu = GetStringValue(key, RegHelper.PcmoverReg_BrandUi_Value);
+                    if (!string.IsNullOrEmpty(tbu))
                     {
                         if (ValueMatches(key, PcmoverReg_BrandProductID_Value, productId))
                         {
                             if (ValueMatches(key, PcmoverReg_BrandUpgradeableID_Value, upgradeableId))
                             {
                                 brandValue = tb;
-                                brandUiValue = unit;
+                                brandUiValue = tbu;
                             }
                         }
                     }
