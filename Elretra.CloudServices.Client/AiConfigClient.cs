@@ -7,7 +7,7 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace Elretra.CloudServices
+namespace Elretra.CloudServices.Client
 {
     public class AiConfigClient : CloudServices.Client.CloudServiceBase, IAiConfigApi
     {

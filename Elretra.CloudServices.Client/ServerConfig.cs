@@ -1,7 +1,7 @@
 using Elretra.Tools.Helpers;
 using System;
 
-namespace Elretra.CloudServices {
+namespace Elretra.CloudServices.Client {
     public class ServerConfig {
         /// <summary>
         /// For testing purposes it's possible that a different server is in use

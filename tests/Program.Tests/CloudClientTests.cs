@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
-using Elretra.CloudServices;
 using Elretra.CloudServices.Client;
 using Elretra.CloudServices.Interfaces;
 using Elretra.Tools.Helpers;
