@@ -9,12 +9,12 @@ using System.Threading.Tasks;
 
 namespace Elretra.CloudServices.Client
 {
-    public class AiConfigClient : CloudServices.Client.CloudServiceBase, IAiConfigApi
+    public class AiConfigClient : CloudServiceBase, IAiConfigApi
     {
         internal static object? AiConfig { get; set; }
         private readonly Dictionary<string, AiModelInfo?> _modelConfigCache = new Dictionary<string, AiModelInfo?>();
 
-        public AiConfigClient(string baseUrl, ITokenProvider tokenProvider, Client.CloudServicesClient cloudServices)
+        public AiConfigClient(string baseUrl, ITokenProvider tokenProvider, CloudServicesClient cloudServices)
         : base(baseUrl, tokenProvider, cloudServices)
         {
         }
@@ -40,7 +40,7 @@ namespace Elretra.CloudServices.Client
             return null;
         }
 
-        public async Task<CloudServices.Interfaces.AIConfig?> GetAiConfigAsync(IEditionsAndBuild editionsAndBuild, CancellationToken ct = default)
+        public async Task<AIConfig?> GetAiConfigAsync(IEditionsAndBuild editionsAndBuild, CancellationToken ct = default)
         {
             try
             {
@@ -56,7 +56,7 @@ namespace Elretra.CloudServices.Client
                     {
                         state = AIState.Enabled;
                     }
-                    CloudServices.Interfaces.AIConfig config = new CloudServices.Interfaces.AIConfig()
+                    AIConfig config = new AIConfig()
                     {
                         Build = info.Build,
                         ProxyServer = info.ProxyServer,
@@ -301,7 +301,7 @@ namespace Elretra.CloudServices.Client
             };
         }
 
-        public CloudServices.Interfaces.IEditionsAndBuild MakeEditionsAndBuild(string edition, string subEdition, string build)
+        public IEditionsAndBuild MakeEditionsAndBuild(string edition, string subEdition, string build)
         {
             return new AIEditionsAndBuild(edition, subEdition, build);
         }
