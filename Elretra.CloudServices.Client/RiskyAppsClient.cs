@@ -27,10 +27,10 @@ namespace Elretra.CloudServices.Client
                     var res = await client.PostAsync(url, content, ct).ConfigureAwait(false);
                     ct.ThrowIfCancellationRequested();
 
-                    string content1 = await res.Content.ReadAsStringAsync().ConfigureAwait(false);
+                    string responseContent = await res.Content.ReadAsStringAsync().ConfigureAwait(false);
                     ct.ThrowIfCancellationRequested();
 
-                    var joResponse = JArray.Parse(content1);
+                    var joResponse = JArray.Parse(responseContent);
 
                     var ret = new List<CheckRiskyAppReturn>();
 
@@ -142,11 +142,11 @@ namespace Elretra.CloudServices.Client
                     var res = await client.PostAsync(url, content, ct).ConfigureAwait(false);
                     ct.ThrowIfCancellationRequested();
 
-                    string content1 = await res.Content.ReadAsStringAsync().ConfigureAwait(false);
+                    string responseContent = await res.Content.ReadAsStringAsync().ConfigureAwait(false);
                     ct.ThrowIfCancellationRequested();
                     try
                     {
-                        dynamic jObject = JObject.Parse(content1);
+                        dynamic jObject = JObject.Parse(responseContent);
 
                         return jObject.message == "success";
                     }
@@ -176,11 +176,11 @@ namespace Elretra.CloudServices.Client
                     var res = await client.PostAsync(url, content, ct).ConfigureAwait(false);
                     ct.ThrowIfCancellationRequested();
 
-                    string content1 = await res.Content.ReadAsStringAsync().ConfigureAwait(false);
+                    string responseContent = await res.Content.ReadAsStringAsync().ConfigureAwait(false);
                     ct.ThrowIfCancellationRequested();
                     try
                     {
-                        dynamic jObject = JObject.Parse(content1);
+                        dynamic jObject = JObject.Parse(responseContent);
 
                         return jObject.message == "success";
                     }
