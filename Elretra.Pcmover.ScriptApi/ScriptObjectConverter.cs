@@ -16,8 +16,7 @@ namespace Elretra.Pcmover.ScriptApi
 
         public virtual T ScriptToObject<T>(string scriptResult) where T : class
         {
-            var result = JsonConvert.DeserializeObject<T>(scriptResult, _converterArray);
-            return result;
+            return JsonConvert.DeserializeObject<T>(scriptResult, _converterArray);
         }
 
         public virtual object ScriptToObject(string scriptResult)
@@ -26,14 +25,12 @@ namespace Elretra.Pcmover.ScriptApi
             {
                 Converters = _converterArray
             };
-            var result = JsonConvert.DeserializeObject(scriptResult, settings);
-            return result;
+            return JsonConvert.DeserializeObject(scriptResult, settings);
         }
 
         public virtual object ScriptToObject(string scriptResult, Type type)
         {
-            var result = JsonConvert.DeserializeObject(scriptResult, type, _converterArray);
-            return result;
+            return JsonConvert.DeserializeObject(scriptResult, type, _converterArray);
         }
 
         public virtual void ScriptPopulateObject(string json, object o)
@@ -47,8 +44,7 @@ namespace Elretra.Pcmover.ScriptApi
 
         public virtual string SerializeObject(object obj)
         {
-            var result = JsonConvert.SerializeObject(obj, _converterArray);
-            return result;
+            return JsonConvert.SerializeObject(obj, _converterArray);
         }
     }
 }
