@@ -154,8 +154,7 @@ namespace PcmBrandUI
     public static SplashScreen GetSplashScreen()
     {
       string path = GetImagePath("splash");
-      var splash = new SplashScreen(Assembly.GetExecutingAssembly(), path);
-      return splash;
+      return new SplashScreen(Assembly.GetExecutingAssembly(), path);
     }
 
     // Example ImageName "splash", could be "splash_cs"
