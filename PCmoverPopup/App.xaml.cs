@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.Windows;
 using Microsoft.Win32;
-using PCmoverPopUp.Localization;
+using PCmoverPopup.Localization;
 
 namespace PCmoverPopup
 {

@@ -11,7 +11,7 @@ using System.Windows.Threading;
 using Microsoft.Win32;
 using Syroot.Windows.IO;
 using Mantin.Controls.Wpf.Notification;
-using PCmoverPopUp.Localization;
+using PCmoverPopup.Localization;
 
 
 namespace PCmoverPopup

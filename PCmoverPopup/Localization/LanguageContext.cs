@@ -1,6 +1,6 @@
 using System.Globalization;
 
-namespace PCmoverPopUp.Localization
+namespace PCmoverPopup.Localization
 {
     // The language of the popup's strings: the user's, or the one --lang forces.
     public class LanguageContext

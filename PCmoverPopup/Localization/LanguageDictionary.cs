@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 
-namespace PCmoverPopUp.Localization
+namespace PCmoverPopup.Localization
 {
     // The popup's strings by language, uid and property: 1 the toast's title, 2 its message, 3-5 its links
     // (run or get PCmover, learn more, switch off), 6 the learn-more address. English stands in for what a language lacks.

@@ -9,7 +9,7 @@ using Elretra.CloudServices.Interfaces;
 using Elretra.Pcmover.ScriptApi;
 using Elretra.Tools.Helpers;
 using PCmoverPopup;
-using PCmoverPopUp.Localization;
+using PCmoverPopup.Localization;
 
 namespace Examples
 {

@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using Microsoft.Win32;
 using PCmoverPopup;
-using PCmoverPopUp.Localization;
+using PCmoverPopup.Localization;
 using Xunit;
 
 namespace Program.Tests
