@@ -196,18 +196,18 @@ namespace PCmoverPopup
             }
             else
             {
-                string path2 = new KnownFolder(KnownFolderType.Downloads).Path;
-                path2 += @"\llsetup.exe";
+                string setupPath = new KnownFolder(KnownFolderType.Downloads).Path;
+                setupPath += @"\llsetup.exe";
                 using (WebClient wc = new WebClient())
                 {
                     wc.DownloadFileCompleted += wc_DownloadFileCompleted;
                     if (LanguageContext.Instance.Culture.TwoLetterISOLanguageName == "ja")
                     {
-                        wc.DownloadFileAsync(new Uri("https://dl.example/lg/jpn"), path2);
+                        wc.DownloadFileAsync(new Uri("https://dl.example/lg/jpn"), setupPath);
                     }
                     else
                     {
-                        wc.DownloadFileAsync(new Uri("https://dl.example/lg/pro"), path2);
+                        wc.DownloadFileAsync(new Uri("https://dl.example/lg/pro"), setupPath);
                     }
                     
                 }
@@ -220,10 +220,10 @@ namespace PCmoverPopup
             if (e.Error != null) return;
             {
                 // launch the downloaded installer
-                string path2 = new KnownFolder(KnownFolderType.Downloads).Path;
-                path2 += @"\llsetup.exe";
+                string setupPath = new KnownFolder(KnownFolderType.Downloads).Path;
+                setupPath += @"\llsetup.exe";
                 dispatcherTimer.Stop();
-                Utilities.ExecuteFile(path2, "");
+                Utilities.ExecuteFile(setupPath, "");
                 App.Current.Shutdown();
             }
         }
