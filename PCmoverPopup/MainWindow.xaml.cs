@@ -30,8 +30,7 @@ namespace PCmoverPopup
             dispatcherTimer.Start();
 
             this.Left = (System.Windows.SystemParameters.WorkArea.Width - (this.ActualWidth + 20));
-            double y = System.Windows.SystemParameters.WorkArea.Height - (this.ActualHeight + 20);
-            this.Top = y;
+            this.Top = System.Windows.SystemParameters.WorkArea.Height - (this.ActualHeight + 20);
         }
 
         protected override void OnContentRendered(EventArgs e)
