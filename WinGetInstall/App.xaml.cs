@@ -14,13 +14,13 @@ namespace WinGetInstall
     /// </summary>
     public partial class App : Application
     {
-        private Mutex m;
+        private Mutex mutex;
         private LlTraceSource ts;
 
         public App()
         {
             // Single instance
-            m = new Mutex(true, "5EA5D847-4A0E-84B7-3247-60ED9436A83B", out bool doesNotExist);
+            mutex = new Mutex(true, "5EA5D847-4A0E-84B7-3247-60ED9436A83B", out bool doesNotExist);
             if (!doesNotExist)
                 Environment.Exit(0);
         }
