@@ -70,8 +70,7 @@ namespace WinGetInstall
 
             var winGet = new WinGet(ts);
 
-            ObservableCollection<InstallableApp> Apps = new ObservableCollection<InstallableApp>();
-            Apps = MainWindowViewModel.GetAppList(ts);
+            ObservableCollection<InstallableApp> Apps = MainWindowViewModel.GetAppList(ts);
 
             if (Apps.Count == 0)
                 ts.TraceInformation("No apps to install");
