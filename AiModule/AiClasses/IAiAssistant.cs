@@ -28,7 +28,7 @@ namespace AiModule.AiClasses
         IAiResult CreateResult(string content, IAiSession session);
         Task<IAiSession> CreateSessionAsync();
         IAiSession CreateChildSession(IAiSession session);
-        Task<string> ProcessFunctionCallAsync(string functionName, BinaryData BdArguments, IAiSession session, CancellationToken cancellationToken = default);
+        Task<string> ProcessFunctionCallAsync(string functionName, BinaryData arguments, IAiSession session, CancellationToken cancellationToken = default);
     }
 
     /// <summary>

@@ -28,11 +28,11 @@ namespace AiModule.ViewModels
             set { SetProperty(ref _session, value); }
         }
 
-        private string _AiResoonse;
+        private string _AiResponse;
         public string AiResponse
         {
-            get { return _AiResoonse; }
-            set { SetProperty(ref _AiResoonse, value); }
+            get { return _AiResponse; }
+            set { SetProperty(ref _AiResponse, value); }
         }
         private string _Question;
         public string Question

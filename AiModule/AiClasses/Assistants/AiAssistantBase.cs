@@ -61,13 +61,13 @@ namespace AiModule.AiClasses.Assistants
 		}
 
 		//--------------------------------------------------------------------------------------
-		public virtual Task<string> ProcessFunctionCallAsync(string functionName, BinaryData BdArguments,
+		public virtual Task<string> ProcessFunctionCallAsync(string functionName, BinaryData arguments,
 			IAiSession session, CancellationToken cancellationToken = default)
 		{
 			Dictionary<string, string> args;
 			try
 			{
-				args = BdArguments.ToObjectFromJson<Dictionary<string, string>>();
+				args = arguments.ToObjectFromJson<Dictionary<string, string>>();
 			}
 			catch (Exception ex)
 			{

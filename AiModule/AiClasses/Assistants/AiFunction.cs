@@ -10,7 +10,7 @@ namespace AiModule.AiClasses.Assistants
 	{
 		public string Name { get; }
 		public string Description { get; protected set; }
-		public BinaryData BdParameters { get; protected set; }
+		public BinaryData Parameters { get; protected set; }
 
 		public AiFunction(string name)
 		{

@@ -19,9 +19,9 @@ namespace AiModule.AiClasses.Assistants.PcmoverHelp
         public override void InitSessionState(IAiSessionState prevSessionState)
         {
             // If we had a previous session state manage that.
-            if (prevSessionState is IPhSessionState prevDsSessionState)
+            if (prevSessionState is IPhSessionState prevPhSessionState)
             {
-                DataManager.Set(prevDsSessionState.DataManager.Data);
+                DataManager.Set(prevPhSessionState.DataManager.Data);
             }
 
             base.InitSessionState(prevSessionState);

@@ -79,7 +79,7 @@ namespace AiModule.AiClasses.Libraries.OpenAi
             ChatTool tool = null;
             if (f != null)
             {
-                tool = ChatTool.CreateFunctionTool(f.Name, f.Description, f.BdParameters);
+                tool = ChatTool.CreateFunctionTool(f.Name, f.Description, f.Parameters);
             }
             return tool;
         }

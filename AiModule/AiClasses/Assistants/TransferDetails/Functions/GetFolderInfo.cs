@@ -15,7 +15,7 @@ namespace AiModule.AiClasses.Assistants.TransferDetails.Functions
     {
       Description = "Get info about the top level contents of a specific folder relative to each root folder in the group. For info about all the files in the group, use get_group_info.";
 #pragma warning disable IDE0037 // Use inferred member name
-      BdParameters = ToDefinitionBd(new
+      Parameters = ToBinaryData(new
       {
         type = "object",
         properties = new

@@ -13,7 +13,7 @@ namespace AiModule.AiClasses.Assistants.TransferDetails.Functions
     {
       Description = "Get general info, such as the size and number of files, about an entire group of folders in the file system";
 #pragma warning disable IDE0037 // Use inferred member name
-      BdParameters = ToDefinitionBd(new
+      Parameters = ToBinaryData(new
       {
         type = "object",
         properties = new

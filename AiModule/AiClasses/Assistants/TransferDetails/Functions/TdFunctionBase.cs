@@ -54,7 +54,7 @@ namespace AiModule.AiClasses.Assistants.TransferDetails.Functions
       return group;
     }
 
-    protected static BinaryData ToDefinitionBd(object definition) => BinaryData.FromObjectAsJson(definition);
+    protected static BinaryData ToBinaryData(object definition) => BinaryData.FromObjectAsJson(definition);
 
     protected static string ToFunctionResultJson(object reply) => JsonSerializer.Serialize(reply, reply.GetType(), ResultOptions);
   }
