@@ -27,7 +27,7 @@ namespace AiModule.ViewModels
             eventAggregator.GetEvent<AiCloseApplicationInfo>().Subscribe(OnCloseApplicationInfo, ThreadOption.UIThread);
             eventAggregator.GetEvent<AiEnableCustomizeAndDetailsScreen>().Subscribe(OnEnableCustomizeAndDetailsScreen, ThreadOption.UIThread);
             eventAggregator.GetEvent<AiDisableCustomizeAndDetailsScreen>().Subscribe(OnDisableCustomizeAndDetailsScreen, ThreadOption.UIThread);
-            eventAggregator.GetEvent<AiRequestCustomizeAndDetailsScreen>().Subscribe(onRequestCustomizeAndDetailsScreen, ThreadOption.UIThread);
+            eventAggregator.GetEvent<AiRequestCustomizeAndDetailsScreen>().Subscribe(OnRequestCustomizeAndDetailsScreen, ThreadOption.UIThread);
             eventAggregator.GetEvent<AiEnablePcmoverHelpScreen>().Subscribe(OnEnablePcmoverHelpScreen, ThreadOption.UIThread);
             eventAggregator.GetEvent<AiEnableAppInfoScreen>().Subscribe(OnEnableAppInfoScreen, ThreadOption.UIThread);
         }
@@ -84,7 +84,7 @@ namespace AiModule.ViewModels
             }
         }
 
-        private void onRequestCustomizeAndDetailsScreen()
+        private void OnRequestCustomizeAndDetailsScreen()
         {
             IsAppInfoVisible = false;
             _RegionManager.RequestNavigate(RegionNames.AiTabRegion, new Uri(RegionNames.AiCustomizeAndDetailsScreen, UriKind.Relative));

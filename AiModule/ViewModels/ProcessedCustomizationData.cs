@@ -10,9 +10,9 @@ namespace AiModule.ViewModels
 
     public class ProcessedCustomizationData : UiAiResponseData
     {
-        public ProcessedCustomizationData(LlTraceSource AiTraceSource) 
+        public ProcessedCustomizationData(LlTraceSource aiTraceSource) 
         { 
-            AiTs = AiTraceSource;
+            AiTs = aiTraceSource;
         }
         private AiCustomizeData  _AiData;
 

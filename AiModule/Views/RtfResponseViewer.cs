@@ -150,11 +150,11 @@ namespace AiModule.Views
 					string text = new TextRange(paragraph.ContentStart, paragraph.ContentEnd).Text;
 
 					// Find matches with url pattern
-					MatchCollection Matches = urlRegex.Matches(text);
+					MatchCollection matches = urlRegex.Matches(text);
 					int lastPos = 0;
 
 					// Create new paragraphs with hyperlinks
-					foreach (Match match in Matches)
+					foreach (Match match in matches)
 					{
 						if (match.Index > lastPos)
 						{

@@ -11,15 +11,15 @@ using System.Threading.Tasks;
 
 namespace AiModule.AiClasses.Libraries
 {
-	public abstract class AiSessionBase<Tstate> : BindableBase, IAiSession
-		where Tstate : IAiSessionState
+	public abstract class AiSessionBase<TState> : BindableBase, IAiSession
+		where TState : IAiSessionState
 	{
 		public abstract Task<IAiResult> ProcessUserInputAsync(string userText, CancellationToken cancellationToken = default);
 
 		public virtual IAiEngineModel EngineModel { get; protected set; }
 		public IAiAssistant Assistant { get; }
 		protected IAiSession PrevSession { get; }
-		protected Tstate State
+		protected TState State
 		{
 			get
 			{
@@ -36,7 +36,7 @@ namespace AiModule.AiClasses.Libraries
 			}
 		}
 
-		private Tstate _state;
+		private TState _state;
 
 		public string Status
 		{
@@ -75,7 +75,7 @@ namespace AiModule.AiClasses.Libraries
 		{
 			if (_state == null)
 			{
-				_state = (Tstate)Assistant.AllocateSessionState(this);
+				_state = (TState)Assistant.AllocateSessionState(this);
 				_state?.InitSessionState(PrevSession?.SessionState);
 			}
 		}

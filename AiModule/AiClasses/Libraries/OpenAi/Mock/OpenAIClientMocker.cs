@@ -7,6 +7,6 @@ namespace AiModule.AiClasses.Libraries.OpenAi.Mock
 	{
 		IAssistantsClient IOpenAiClient.GetAssistantsClient() => new AssistantsClientMocker();
 		IChatClient IOpenAiClient.GetChatClient(string modelName) => new ChatClientMocker(modelName);
-		IResponsesClient IOpenAiClient.GetResponsesClient(string modelName, string OpenAiKey) => throw new NotImplementedException();
+		IResponsesClient IOpenAiClient.GetResponsesClient(string modelName, string openAiKey) => throw new NotImplementedException();
 	}
 }

@@ -4,6 +4,6 @@ namespace AiModule.AiClasses.Libraries.OpenAi.Wrap
     {
         IChatClient GetChatClient(string modelName);
         IAssistantsClient GetAssistantsClient();
-        IResponsesClient GetResponsesClient(string modelName, string OpenAiKey);
+        IResponsesClient GetResponsesClient(string modelName, string openAiKey);
     }
 }

@@ -27,9 +27,9 @@ namespace AiModule.AiClasses.Libraries.OpenAi.Wrap
 		}
 
 		//--------------------------------------------------------------------------------------
-		public IResponsesClient GetResponsesClient(string modelName, string OpenAiKey)
+		public IResponsesClient GetResponsesClient(string modelName, string openAiKey)
 		{
-			return new ResponsesClientWrapper(new ResponsesClient(OpenAiKey), _ts);
+			return new ResponsesClientWrapper(new ResponsesClient(openAiKey), _ts);
 		}
 	}
 }
