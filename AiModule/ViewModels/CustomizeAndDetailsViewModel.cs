@@ -539,8 +539,8 @@ namespace AiModule.ViewModels
                 Stage = ipcmoverEngine.TransferStage
             };
 
-            var displayableAppList = ipcmoverEngine.ApplicationList.Select(a => a.Data);
-            var applications = _assistant.UndisplayedApps ? displayableAppList : displayableAppList.Where(a => a.IsDisplayable);            
+            var allApps = ipcmoverEngine.ApplicationList.Select(a => a.Data);
+            var applications = _assistant.UndisplayedApps ? allApps : allApps.Where(a => a.IsDisplayable);            
             var param = new ClientReportParameters(settings, ipcmoverEngine, ipcmoverEngine.CustomizeTaskHandle)
             {
                 UserMappings = ipcmoverEngine.Users,

@@ -139,9 +139,9 @@ namespace AiModule.ViewModels
                                 var targetUserName = string.IsNullOrEmpty(user.TargetUser) ? user.Name : user.TargetUser;
                                 Ts.TraceInformation($"Target user is {targetUserName}");
                                 Ts.TraceInformation($"UnusedOnNew users:");
-                                foreach (UserDetail mapping2 in _PcmoverEngine.Users.UnusedOnNew)
+                                foreach (UserDetail unusedUser in _PcmoverEngine.Users.UnusedOnNew)
                                 {
-                                    Ts.TraceInformation($"    AccountName:{mapping2.AccountName}, DisplayName:{mapping2.DisplayName}");
+                                    Ts.TraceInformation($"    AccountName:{unusedUser.AccountName}, DisplayName:{unusedUser.DisplayName}");
                                 }
                                 var targetUser = _PcmoverEngine.Users.UnusedOnNew.FirstOrDefault(x => x.AccountName == targetUserName);
                                 if (targetUser == null)

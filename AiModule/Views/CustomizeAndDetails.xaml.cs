@@ -16,10 +16,10 @@ namespace AiModule.Views
         public CustomizeAndDetails()
         {
             this.InitializeComponent();
-            KeyDown += PcmoverHelp_KeyDown;
+            KeyDown += CustomizeAndDetails_KeyDown;
         }
 
-        private void PcmoverHelp_KeyDown(object sender, KeyEventArgs e)
+        private void CustomizeAndDetails_KeyDown(object sender, KeyEventArgs e)
         {
             if (e.Key == Key.Return && tbQuestion.IsFocused && _vm.Ask.CanExecute())
             {
