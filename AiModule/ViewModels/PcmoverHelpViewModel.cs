@@ -233,7 +233,7 @@ namespace AiModule.ViewModels
 
 		private void OnUpdateQueryLimit()
 		{
-			if (_assistant.QueryLimit.Max == -1)
+			if (_assistant.QueryLimit.Max == AiQueryLimit.NoLimit)
 			{
 				QueryLimit = string.Empty;
 				return;
