@@ -122,8 +122,7 @@ namespace AiModule.Views
 			{
 				try
 				{
-					bool match = Regex.IsMatch(s, _UrlPattern);
-					return match;
+					return Regex.IsMatch(s, _UrlPattern);
 				}
 				catch
 				{

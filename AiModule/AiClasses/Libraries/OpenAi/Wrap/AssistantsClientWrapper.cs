@@ -45,8 +45,7 @@ namespace AiModule.AiClasses.Libraries.OpenAi.Wrap
 		//--------------------------------------------------------------------------------------
 		public async Task<string> CreateThreadAsync(ThreadCreationOptions options, CancellationToken ct = default)
 		{
-			var x = (await _assistantClient.CreateThreadAsync(options, ct)).Value;
-			return x.Id;
+			return (await _assistantClient.CreateThreadAsync(options, ct)).Value.Id;
 		}
 
 		//--------------------------------------------------------------------------------------
