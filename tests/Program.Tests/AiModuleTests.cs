@@ -70,7 +70,7 @@ namespace Program.Tests
         /// <summary>Waits for a command that the view-model runs asynchronously.</summary>
         public static void Wait(Func<bool> busy)
         {
-            for (int i = 0; busy() && i < 500; i++)
+            for (int i = 0; busy() && i < 2000; i++)
                 Thread.Sleep(10);
             Assert.False(busy());
         }

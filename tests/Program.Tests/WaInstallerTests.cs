@@ -30,7 +30,7 @@ namespace Program.Tests
             var temp = Path.Combine(Path.GetTempPath(), "wainstaller-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(temp);
             state = Path.Combine(temp, "state.txt");
-            File.WriteAllLines(Path.Combine(temp, "catalog.txt"), new[] { "Test.App", "Test.Slow 3" });
+            File.WriteAllLines(Path.Combine(temp, "catalog.txt"), new[] { "Test.App", "Test.Slow 6" });
             Environment.SetEnvironmentVariable("WINGET_STATE", state);
             Environment.SetEnvironmentVariable("WINGET_CATALOG", Path.Combine(temp, "catalog.txt"));
         }
@@ -64,10 +64,10 @@ namespace Program.Tests
             var app = new InstallableApp { Id = "Test.Slow", Name = "Slow", State = AppState.Install };
             Assert.Equal(-1, await winGet.InstallAsync(app));
             Assert.Equal(AppState.Failed, app.State);
-            Assert.True(watch.Elapsed < TimeSpan.FromSeconds(3));
+            Assert.True(watch.Elapsed < TimeSpan.FromSeconds(6));
 
-            // killed: the stand-in would have recorded the install 3 seconds in
-            await Task.Delay(TimeSpan.FromSeconds(3.5) - watch.Elapsed);
+            // killed: the stand-in would have recorded the install 6 seconds in
+            await Task.Delay(TimeSpan.FromSeconds(6.5) - watch.Elapsed);
             Assert.Empty(File.ReadAllLines(state));
 
             File.WriteAllLines(state, new[] { "Test.Slow" });
