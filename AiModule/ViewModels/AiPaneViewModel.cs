@@ -77,7 +77,7 @@ namespace AiModule.ViewModels
 
         private void OnEnableAppInfoScreen()
         {
-            if (!_RegionManager.Regions[RegionNames.AiTabRegion].Views.Any(x => x.GetType().Name == RegionNames.AiAppInfoRegion))
+            if (!_RegionManager.Regions[RegionNames.AiAppInfoRegion].Views.Any(x => x.GetType().Name == nameof(Views.AppInfo)))
             {
                 Ts.TraceInformation($"Registering {RegionNames.AiAppInfoRegion} view");
                 _RegionManager.RegisterViewWithRegion(RegionNames.AiAppInfoRegion, () => _Container.Resolve<Views.AppInfo>());

@@ -189,7 +189,11 @@ namespace AiModule.ViewModels
         public bool IsBusy
         {
             get => _IsBusy;
-            set => SetProperty(ref _IsBusy, value);
+            set
+            {
+                SetProperty(ref _IsBusy, value);
+                Ask.RaiseCanExecuteChanged();
+            }
         }
         private bool _IsBusy;
 
@@ -308,6 +312,7 @@ namespace AiModule.ViewModels
             RaisePropertyChanged("PendingCustomizationsButtonText");
             IsPendingPopupOpen = PendingCustomizations.CustomizationItems.Any();
             ViewPending.RaiseCanExecuteChanged();
+            _migrationDefinition.AiCustomizationsPending = PendingCustomizations.CustomizationItems.Any();
         }
 
         public DelegateCommand RemoveAll { get; }
@@ -332,6 +337,7 @@ namespace AiModule.ViewModels
                 RaisePropertyChanged("PendingCustomizationsButtonText");
                 IsPendingPopupOpen = false;
                 ViewPending.RaiseCanExecuteChanged();
+                _migrationDefinition.AiCustomizationsPending = false;
             }
         }
 
@@ -505,7 +511,7 @@ namespace AiModule.ViewModels
             RaisePropertyChanged("PendingCustomizationsButtonText");
 
             Session = _assistant.CreateChildSession(Session);
-            _migrationDefinition.AiCustomizationsPending = false;
+            _migrationDefinition.AiCustomizationsPending = PendingCustomizations.CustomizationItems?.Count > 0;
         }
 
         private void OnRequestUpdateTransferDetailsData(bool canCustomize)

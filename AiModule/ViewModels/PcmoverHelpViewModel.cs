@@ -97,7 +97,11 @@ namespace AiModule.ViewModels
 		public bool IsBusy
 		{
 			get { return _IsBusy; }
-			set { SetProperty(ref _IsBusy, value); }
+			set
+			{
+				SetProperty(ref _IsBusy, value);
+				Ask.RaiseCanExecuteChanged();
+			}
 		}
 
 		public string QueryLimit

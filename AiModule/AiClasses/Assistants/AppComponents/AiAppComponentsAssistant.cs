@@ -167,6 +167,11 @@ namespace AiModule.AiClasses.Assistants.AppComponents
                                 // Create a list of reported components and Applications, which is the same for all specified applications
                                 foreach(ApplicationData componentApp in componentApps)
                                 {
+                                    if (componentIds.Contains(componentApp.Id))
+                                    {
+                                        continue;
+                                    }
+
                                     if (componentApp.User == parentApp.User || componentApp.User == null || parentApp.User == null)
                                     {
                                         updated = true;

@@ -162,7 +162,7 @@ namespace AiModule.AiClasses.Libraries.OpenAi
                 Trace($"{result.Status} {result.ErrorMessage}\n{rawContent}");
                 return result;
             }
-            catch (TaskCanceledException)
+            catch (OperationCanceledException)
             {
                 Ts.TraceError("Canceled GetChatCompletionsAsync");
                 return CreateErrorData(AiRequestStatus.Canceled);

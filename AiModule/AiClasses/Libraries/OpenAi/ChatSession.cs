@@ -172,7 +172,7 @@ namespace AiModule.AiClasses.Libraries.OpenAi
                         }
                     }
                 }
-                catch (TaskCanceledException)
+                catch (OperationCanceledException)
                 {
                     Ts.TraceError("Canceled GetChatCompletionsAsync");
                     result = CreateErrorData(AiRequestStatus.Canceled);

@@ -54,6 +54,7 @@ namespace AiModule.AiClasses.Libraries.OpenAi
                         catch (Exception ex)
                         {
                             Ts.TraceException(ex, "OpenAiClient");
+                            throw;
                         }
                     }
                 }

@@ -94,7 +94,7 @@ namespace AiModule.AiClasses.Libraries.OpenAi
                 if (string.IsNullOrEmpty(instructions) == false)
                 {
                     // Replaces the assistant AdditionalInstructions with the configured content.
-                    RunOptions = new RunCreationOptions() { AdditionalInstructions = instructions };
+                    RunOptions.AdditionalInstructions = instructions;
                 }
             }
             else if (IsResponsesApi)

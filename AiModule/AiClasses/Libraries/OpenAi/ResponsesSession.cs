@@ -45,7 +45,7 @@ namespace AiModule.AiClasses.Libraries.OpenAi
                 string instructions = state.PrepareUserPrompt(string.Empty);
 
                 Status = Resources.Status_WaitingForAiEngine;
-                ResponseResult response = await Client.CreateResponseAsync(instructions, userText, EngineModel.Model.ModelName, state.PromptId, state.PromptVersion);
+                ResponseResult response = await Client.CreateResponseAsync(instructions, userText, EngineModel.Model.ModelName, state.PromptId, state.PromptVersion, cancellationToken);
 
                 if (response != null)
                 {
@@ -76,7 +76,7 @@ namespace AiModule.AiClasses.Libraries.OpenAi
                 Trace($"{result.Status} {result.ErrorMessage}\n{content}");
                 return result;
             }
-            catch (TaskCanceledException)
+            catch (OperationCanceledException)
             {
                 Ts.TraceError("Canceled GetChatCompletionsAsync");
                 return CreateErrorData(AiRequestStatus.Canceled);
