@@ -48,6 +48,8 @@ namespace Elretra.Pcmover.ScriptApi
             var r = s ?? string.Empty; // No nulls allowed
             r = r?.Replace("\\", "\\\\");
             r = r?.Replace("\"", "\\\"");
+            r = r?.Replace("\r", "\\r");
+            r = r?.Replace("\n", "\\n");
             r = "\"" + r + "\"";
             return r;
         }
