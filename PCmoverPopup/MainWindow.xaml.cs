@@ -90,30 +90,36 @@ namespace PCmoverPopup
         {
             try
             {
-                RegistryKey reg = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Elretra\PCmover\Install", false);
-                if (reg != null)
+                using (RegistryKey reg = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Elretra\PCmover\Install", false))
                 {
-                    if(isExeKey(reg))
+                    if (reg != null)
                     {
-                        return true;
+                        if(isExeKey(reg))
+                        {
+                            return true;
+                        }
                     }
                 }
 
-                reg = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Elretra\PCmover\Install", false);
-                if (reg != null)
+                using (RegistryKey reg = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Elretra\PCmover\Install", false))
                 {
-                    if (isExeKey(reg))
+                    if (reg != null)
                     {
-                        return true;
+                        if (isExeKey(reg))
+                        {
+                            return true;
+                        }
                     }
                 }
 
-                reg = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Wow6432Node\Elretra\PCmover\Install", false);
-                if (reg != null)
+                using (RegistryKey reg = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Wow6432Node\Elretra\PCmover\Install", false))
                 {
-                    if (isExeKey(reg))
+                    if (reg != null)
                     {
-                        return true;
+                        if (isExeKey(reg))
+                        {
+                            return true;
+                        }
                     }
                 }
             }
@@ -180,10 +186,12 @@ namespace PCmoverPopup
                 Utilities.ExecuteFile(path, "");
                 try
                 {
-                    RegistryKey key = Registry.CurrentUser.CreateSubKey($@"SOFTWARE\Elretra\PCmover", true);
-                    if (key != null)
+                    using (RegistryKey key = Registry.CurrentUser.CreateSubKey($@"SOFTWARE\Elretra\PCmover", true))
                     {
-                        key.SetValue("PCmoverPopup", "Off", RegistryValueKind.String);
+                        if (key != null)
+                        {
+                            key.SetValue("PCmoverPopup", "Off", RegistryValueKind.String);
+                        }
                     }
                 }
                 catch (Exception)
@@ -248,23 +256,27 @@ namespace PCmoverPopup
             {
                 string path = Process.GetCurrentProcess().MainModule.FileName;
                 Utilities.ExecuteFile(path, "--remove");
-                try
+            }
+            else
+            {
+                Utilities.SetStartAtLogon(false);
+            }
+            try
+            {
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey($@"SOFTWARE\Elretra\PCmover", true))
                 {
-                    RegistryKey key = Registry.CurrentUser.CreateSubKey($@"SOFTWARE\Elretra\PCmover", true);
                     if (key != null)
                     {
                         key.SetValue("PCmoverPopup", "Off", RegistryValueKind.String);
                     }
                 }
-                catch(Exception)
-                {
-                    
-                }
-
-                Close();
-                App.Current.Shutdown();
+            }
+            catch(Exception)
+            {
+                
             }
 
+            Close();
             App.Current.Shutdown();
         }
 
