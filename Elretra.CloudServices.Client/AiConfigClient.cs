@@ -202,7 +202,7 @@ namespace Elretra.CloudServices.Client
 
             lock (_modelConfigCache)
             {
-                _modelConfigCache.Add(modelName, ret);
+                _modelConfigCache[modelName] = ret;
             }
 
             return ret;
