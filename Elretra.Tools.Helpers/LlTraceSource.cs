@@ -61,6 +61,8 @@ namespace Elretra.Tools.Helpers
             _logFile.Init(logFileName, previousLogFileName);
             if (!_logFile.IsEnabled)
                 return;
+            foreach (TraceListener listener in Listeners)
+                (listener as LogFileListener)?.Dispose();
             Listeners.Clear();
             Listeners.Add(new LogFileListener(new StreamWriter(logFileName, true) { AutoFlush = true }));
             TraceInformation($"{Name}: logging to {logFileName}");
