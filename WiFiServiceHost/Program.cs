@@ -41,8 +41,14 @@ namespace WiFiServiceHost
 						return;
 					}
 				}
-				catch
+				catch (Exception ex)
 				{
+					// A stop request that cannot reach the event must not start another host.
+					if ((args.Length > 1) && (args[1] == "stop"))
+					{
+						Trace.TraceError("WiFiServiceHost: cannot signal stop: " + ex.Message);
+						return;
+					}
 				}
 			}
 
