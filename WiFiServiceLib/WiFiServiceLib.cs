@@ -315,10 +315,11 @@ namespace WiFiServiceLib
                     if (!Ts.IsCancellationRequested && State == ConnectState.RECONNECTING && !string.IsNullOrEmpty(ConnectedDevice))
                     {
                         Trace.WriteLine(String.Format("{0}: Reconnect: attempting reconnect to {1}", System.DateTime.Now, ConnectedDevice));
-                        ConnectAsync(ConnectedDevice, Int32.MaxValue);
+                        string device = ConnectedDevice;
                         ConnectedDevice = null;
                         ConnectedSession = null;
                         ConnectedAddress = null;
+                        ConnectAsync(device, Int32.MaxValue);
                     }
 
                 });
