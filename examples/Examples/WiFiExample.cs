@@ -2,6 +2,7 @@
 // WCF client cannot open a duplex channel over the host's net.pipe). Two devices, Laptop and Desktop,
 // share a new stand-in radio folder; the service's callbacks are printed as they come.
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -16,7 +17,7 @@ namespace Examples
     {
         private readonly string _name;
         private readonly AutoResetEvent _called = new AutoResetEvent(false);
-        private string _last;
+        private readonly HashSet<string> _seen = new HashSet<string>();  // the callbacks since the last wait
         public IWiFiDirectListener Service;
         public string Session;
 
@@ -32,17 +33,22 @@ namespace Examples
         private void Print(string callback, params string[] values)
         {
             Console.WriteLine($"{_name}: {callback}({string.Join(", ", values)})");
-            _last = callback;
+            lock (_seen) _seen.Add(callback);
             _called.Set();
         }
 
         /// <summary>Waits for the named callback (OnConnectFailed comes after five tries, 5 s apart).</summary>
         public bool WaitFor(string callback, int seconds = 40)
         {
-            while (_last != callback && _called.WaitOne(TimeSpan.FromSeconds(seconds))) { }
-            var called = _last == callback;
-            _last = null;
+            while (!Seen(callback) && _called.WaitOne(TimeSpan.FromSeconds(seconds))) { }
+            var called = Seen(callback);
+            lock (_seen) _seen.Clear();
             return called;
+        }
+
+        private bool Seen(string callback)
+        {
+            lock (_seen) return _seen.Contains(callback);
         }
 
         public void OnConnected(string session, string deviceName, string address) { Session = session; Print(nameof(OnConnected), session, deviceName, address); }
